@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Zalrerel.XearSDK;
+using static Zalrerel.XearSDK;
 
 namespace ElmeZa.UI.Driver.DeviceInfo
 {

@@ -8,6 +8,43 @@ using System.Linq;
 
 namespace ElmeZa.UI.Driver.Settings
 {
+    /// <summary>
+    /// Loads and saves settings objects as indented JSON files.
+    /// </summary>
+    public class JsonConfigHelper
+    {
+        /// <summary>
+        /// Gives new T() when the file is absent or unreadable. The file's values are filled into
+        /// that new object, so properties the file lacks keep their initializers and dictionaries
+        /// keep their default keys.
+        /// </summary>
+        public T Load<T>(string path) where T : new()
+        {
+            T obj = new T();
+            try
+            {
+                if (File.Exists(path))
+                {
+                    JsonConvert.PopulateObject(File.ReadAllText(path), obj);
+                }
+            }
+            catch (Exception ex) when (ex is JsonException || ex is IOException || ex is UnauthorizedAccessException)
+            {
+                obj = new T();
+            }
+            return obj;
+        }
+
+        /// <summary>
+        /// Creates the file's folder when it is missing.
+        /// </summary>
+        public void Save<T>(string path, T obj)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
+            File.WriteAllText(path, JsonConvert.SerializeObject(obj, Formatting.Indented));
+        }
+    }
+
     public class JsonTempPathConfig
     {
         public string Path { get; set; } = "";

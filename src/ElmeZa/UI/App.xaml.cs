@@ -1,0 +1,48 @@
+using System;
+using System.Threading;
+using System.Windows;
+
+namespace ElmeZa.UI
+{
+    /// <summary>
+    /// Interaction logic for App.xaml
+    /// </summary>
+    public partial class App : Application
+    {
+        /// <summary>
+        /// Raised in the running instance, on a background thread, each time a second start is
+        /// turned away.
+        /// </summary>
+        public static event Action OnSingleInstanceWakeUp;
+
+        private const string SingleInstanceName = "ElmeZa.UI.SingleInstance";
+        private Mutex singleInstanceMutex;
+        private EventWaitHandle wakeUpEvent;
+
+        /// <summary>
+        /// Only the first start keeps running; a later one signals it and shuts down before the
+        /// main window is created.
+        /// </summary>
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            singleInstanceMutex = new Mutex(true, SingleInstanceName, out bool isFirstInstance);
+            wakeUpEvent = new EventWaitHandle(false, EventResetMode.AutoReset, SingleInstanceName + ".WakeUp");
+            if (!isFirstInstance)
+            {
+                wakeUpEvent.Set();
+                Shutdown();
+                return;
+            }
+
+            new Thread(() =>
+            {
+                while (wakeUpEvent.WaitOne())
+                {
+                    OnSingleInstanceWakeUp?.Invoke();
+                }
+            }) { IsBackground = true }.Start();
+
+            base.OnStartup(e);
+        }
+    }
+}

@@ -1,0 +1,38 @@
+using System;
+using System.Runtime.CompilerServices;
+
+namespace ElmeZa.UI.Helpers
+{
+    /// <summary>
+    /// Writes log lines to the console; a line is written only when its level is at or above
+    /// CurrentLevel, which the "-log:&lt;level&gt;" launch argument sets.
+    /// </summary>
+    public static class LogHelper
+    {
+        public enum LogLevel
+        {
+            Trace,
+            Debug,
+            Info,
+            Warning,
+        }
+
+        public static LogLevel CurrentLevel { get; set; } = LogLevel.Info;
+
+        public static void Trace(string message = "", [CallerMemberName] string caller = "") => Write(LogLevel.Trace, message, caller);
+
+        public static void Debug(string message, [CallerMemberName] string caller = "") => Write(LogLevel.Debug, message, caller);
+
+        public static void Info(string message, [CallerMemberName] string caller = "") => Write(LogLevel.Info, message, caller);
+
+        public static void Warning(string message, [CallerMemberName] string caller = "") => Write(LogLevel.Warning, message, caller);
+
+        private static void Write(LogLevel level, string message, string caller)
+        {
+            if (level >= CurrentLevel)
+            {
+                Console.WriteLine($"{DateTime.Now:HH:mm:ss.fff} [{level}] {caller}: {message}");
+            }
+        }
+    }
+}
