@@ -1,6 +1,8 @@
 using System;
+using System.Linq;
 using System.Threading;
 using System.Windows;
+using ElmeZa.UI.Driver;
 
 namespace ElmeZa.UI
 {
@@ -42,7 +44,28 @@ namespace ElmeZa.UI
                 }
             }) { IsBackground = true }.Start();
 
+            DriverInstance.getInstance().LanguageChanged += ShowLanguage;
+            DriverInstance.getInstance().ChangeLanguage(DriverInstance.getInstance().GetCurrentLang());
+
             base.OnStartup(e);
+        }
+
+        /// <summary>
+        /// Puts the language's string dictionary in place of the one shown.
+        /// </summary>
+        private void ShowLanguage(string dictionaryPath)
+        {
+            var dictionaries = Resources.MergedDictionaries;
+            var language = new ResourceDictionary() { Source = new Uri(dictionaryPath) };
+            int index = dictionaries.ToList().FindIndex(x => x.Source != null && x.Source.AbsoluteUri.Contains("/Resources/Language/"));
+            if (index >= 0)
+            {
+                dictionaries[index] = language;
+            }
+            else
+            {
+                dictionaries.Insert(0, language);
+            }
         }
     }
 }

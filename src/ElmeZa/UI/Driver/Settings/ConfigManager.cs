@@ -162,6 +162,20 @@ namespace ElmeZa.UI.Driver.Settings
             return eqCustomList;
         }
 
+        /// <summary>
+        /// LED settings of every device, keyed by a device key that stays the same from run to
+        /// run.
+        /// </summary>
+        public void SaveLED(Dictionary<string, JsonLEDConfig> ledConfigs)
+        {
+            configHelper.Save(GetTempConfigPath(ledFileName), ledConfigs);
+        }
+
+        public Dictionary<string, JsonLEDConfig> LoadLED()
+        {
+            return configHelper.Load<Dictionary<string, JsonLEDConfig>>(GetTempConfigPath(ledFileName));
+        }
+
         private string GetAppConfigPath(string fileName)
         {
             return Path.Combine(appConfigPath, fileName);
