@@ -33,5 +33,13 @@ namespace ElmeZa.UI.EffectControls {
         public void InitPropertyNames() {
             _viewModel.InitPropertyNames();
         }
+        
+        private void RadioButton_Preset_Click(object sender, System.Windows.RoutedEventArgs e) {
+            _viewModel.ApplyPreset(System.Convert.ToInt32(((System.Windows.FrameworkElement)sender).Tag));
+        }
+        
+        private void Button_Save_Click(object sender, System.Windows.RoutedEventArgs e) {
+            _viewModel.SaveCustom(TextBox_EQProfileName.Text);
+        }
     }
 }
