@@ -3,16 +3,18 @@
  * endpoints and their property values come from a JSON device file, named by the environment
  * variable CMXEARSDK_DEVICE_FILE or else Devices.json beside this assembly, and are kept in memory
  * per endpoint. SetProperty raises the SDK's events through the callback given to
- * SetEventSettings, with the same native payloads ToCSWrappedArray unwraps. Licence activation
- * always refuses.
+ * SetEventSettings, with the same native payloads ToCSWrappedArray unwraps; on Windows a change
+ * of the foreground application raises CCT_Foreground. Licence activation always refuses.
  */
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Threading;
 
 namespace Zalrerel
 {
@@ -104,6 +106,14 @@ namespace Zalrerel
         /// </summary>
         private static OrderedDictionary<Guid, JsonObject> endpoints;
         private static EventSettings eventSettings;
+        private static Timer foregroundTimer;
+        private static string foregroundPath;
+
+        [DllImport("user32.dll")]
+        private static extern IntPtr GetForegroundWindow();
+
+        [DllImport("user32.dll")]
+        private static extern uint GetWindowThreadProcessId(IntPtr hWnd, out uint processId);
 
         public static bool Initialize(out CmErr err)
         {
@@ -144,6 +154,8 @@ namespace Zalrerel
             {
                 endpoints = null;
                 eventSettings = default(EventSettings);
+                foregroundTimer?.Dispose();
+                foregroundTimer = null;
             }
             err = CmErr.CE_OK;
             return true;
@@ -154,9 +166,34 @@ namespace Zalrerel
             lock (sync)
             {
                 eventSettings = settings;
+                foregroundTimer?.Dispose();
+                foregroundTimer = settings.Callback != null && OperatingSystem.IsWindows() ? new Timer(WatchForeground, null, 0, 500) : null;
             }
             err = CmErr.CE_OK;
             return true;
+        }
+
+        /// <summary>
+        /// Raises CCT_Foreground with the executable path when another application comes to the
+        /// foreground.
+        /// </summary>
+        private static void WatchForeground(object state)
+        {
+            string path;
+            try
+            {
+                GetWindowThreadProcessId(GetForegroundWindow(), out uint processId);
+                path = Process.GetProcessById((int)processId).MainModule.FileName;
+            }
+            catch (Exception)
+            {
+                return;
+            }
+            if (path != foregroundPath)
+            {
+                foregroundPath = path;
+                Raise(CmCallbackType.CCT_Foreground, Guid.Empty, CmDataType.CDT_ProcessInfo, new[] { path });
+            }
         }
 
         /// <summary>
@@ -396,26 +433,26 @@ namespace Zalrerel
             {
                 case "VolumeLevelScalar":
                 case "MutingState":
-                    Raise(CmCallbackType.CCT_DeviceVolume, audEndptUID, new string[0]);
+                    Raise(CmCallbackType.CCT_DeviceVolume, audEndptUID, CmDataType.CDT_String, new string[0]);
                     break;
                 case "DefaultDevice":
-                    Raise(CmCallbackType.CCT_DefaultDevice, audEndptUID, new string[0]);
+                    Raise(CmCallbackType.CCT_DefaultDevice, audEndptUID, CmDataType.CDT_String, new string[0]);
                     break;
                 case "DefaultFormat":
-                    Raise(CmCallbackType.CCT_DefaultFormat, audEndptUID, new string[0]);
+                    Raise(CmCallbackType.CCT_DefaultFormat, audEndptUID, CmDataType.CDT_String, new string[0]);
                     break;
                 default:
-                    Raise(CmCallbackType.CCT_EffectValue, audEndptUID, new[] { name });
+                    Raise(CmCallbackType.CCT_EffectValue, audEndptUID, CmDataType.CDT_String, new[] { name });
                     break;
             }
             return true;
         }
 
         /// <summary>
-        /// Hands the strings over as a native array of UTF-16 string pointers, valid only during
-        /// the callback.
+        /// Hands the strings (or process paths) over as a native array of UTF-16 string pointers,
+        /// valid only during the callback.
         /// </summary>
-        private static void Raise(CmCallbackType cbType, Guid audEndptUID, string[] data)
+        private static void Raise(CmCallbackType cbType, Guid audEndptUID, CmDataType datType, string[] data)
         {
             EventSettings settings;
             lock (sync)
@@ -429,7 +466,7 @@ namespace Zalrerel
             try
             {
                 Marshal.Copy(strings, 0, array, strings.Length);
-                settings.Callback(cbType, audEndptUID, CmDataType.CDT_String, strings.Length, array, settings.UserData);
+                settings.Callback(cbType, audEndptUID, datType, strings.Length, array, settings.UserData);
             }
             finally
             {
