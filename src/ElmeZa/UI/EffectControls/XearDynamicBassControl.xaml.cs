@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using Cmedia;
+using Zalrerel;
 
 namespace ElmeZa.UI.EffectControls
 {
@@ -43,10 +43,10 @@ namespace ElmeZa.UI.EffectControls
         public void RefreshAllControls()
         {
             int outputValue = 0;
-            Cmedia.XearSDK.CmErr ecErr;
+            Zalrerel.XearSDK.CmErr ecErr;
             // Each property is read on its own; a failed read leaves that control at its previous
             // value and the others still refresh.
-            if (Cmedia.XearSDK.GetProperty(
+            if (Zalrerel.XearSDK.GetProperty(
                     _audEndptUID,
                     propertyName_DynamicBass_Enable,
                     out outputValue,
@@ -56,7 +56,7 @@ namespace ElmeZa.UI.EffectControls
             }
 
             var level = 0;
-            if (Cmedia.XearSDK.GetProperty(
+            if (Zalrerel.XearSDK.GetProperty(
                     _audEndptUID,
                     propertyName_DynamicBass_Level,
                     out level,
@@ -68,7 +68,7 @@ namespace ElmeZa.UI.EffectControls
             }
 
             var freq = 0;
-            if (Cmedia.XearSDK.GetProperty(
+            if (Zalrerel.XearSDK.GetProperty(
                     _audEndptUID,
                     propertyName_DynamicBass_Frequency,
                     out freq,
@@ -92,8 +92,8 @@ namespace ElmeZa.UI.EffectControls
             // IsChecked is a nullable bool, so only an explicit true maps to 1; false or null both
             // send 0.
             int propertyValue = (Btn_Enable.IsChecked == true ? 1 : 0);
-            Cmedia.XearSDK.CmErr ecErr;
-            Cmedia.XearSDK.SetProperty(
+            Zalrerel.XearSDK.CmErr ecErr;
+            Zalrerel.XearSDK.SetProperty(
                 _audEndptUID,
                 propertyName_DynamicBass_Enable,
                 propertyValue,
@@ -105,9 +105,9 @@ namespace ElmeZa.UI.EffectControls
             // The slider snaps to whole ticks, so the cast to int drops nothing; e.g. 7.0 becomes
             // 7.
             int propertyValue = (int)e.NewValue;
-            Cmedia.XearSDK.CmErr ecErr;
+            Zalrerel.XearSDK.CmErr ecErr;
 
-            Cmedia.XearSDK.SetProperty(_audEndptUID,
+            Zalrerel.XearSDK.SetProperty(_audEndptUID,
                 propertyName_DynamicBass_Level,
                 propertyValue,
                 out ecErr
@@ -128,9 +128,9 @@ namespace ElmeZa.UI.EffectControls
         private void Slider_Frequency_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             int propertyValue = (int)e.NewValue;
-            Cmedia.XearSDK.CmErr ecErr;
+            Zalrerel.XearSDK.CmErr ecErr;
 
-            Cmedia.XearSDK.SetProperty(_audEndptUID,
+            Zalrerel.XearSDK.SetProperty(_audEndptUID,
                 propertyName_DynamicBass_Frequency,
                 propertyValue,
                 out ecErr

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using Cmedia;
+using Zalrerel;
 
 namespace ElmeZa.UI.EffectControls
 {
@@ -39,9 +39,9 @@ namespace ElmeZa.UI.EffectControls
         public void RefreshAllControls()
         {
             int outputValue = 0;
-            Cmedia.XearSDK.CmErr ecErr;
+            Zalrerel.XearSDK.CmErr ecErr;
             // A failed read leaves the checkbox unchanged instead of clearing it.
-            if (Cmedia.XearSDK.GetProperty(
+            if (Zalrerel.XearSDK.GetProperty(
                     _audEndptUID,
                     propertyName_XearMagicVoice_Enable,
                     out outputValue,
@@ -51,7 +51,7 @@ namespace ElmeZa.UI.EffectControls
             }
 
             var modeValue = 0;
-            if (Cmedia.XearSDK.GetProperty(
+            if (Zalrerel.XearSDK.GetProperty(
                     _audEndptUID,
                     propertyName_XearMagicVoice_Mode,
                     out modeValue,
@@ -84,8 +84,8 @@ namespace ElmeZa.UI.EffectControls
         private void Btn_Enable_Click(object sender, RoutedEventArgs e)
         {
             int propertyValue = (Btn_Enable.IsChecked == true ? 1 : 0);
-            Cmedia.XearSDK.CmErr ecErr;
-            Cmedia.XearSDK.SetProperty(
+            Zalrerel.XearSDK.CmErr ecErr;
+            Zalrerel.XearSDK.SetProperty(
                 _audEndptUID,
                 propertyName_XearMagicVoice_Enable,
                 propertyValue,
@@ -98,8 +98,8 @@ namespace ElmeZa.UI.EffectControls
             // The mode sent is the clicked button's Tag text parsed as an int, so every
             // RadioButton wired to this handler needs a numeric Tag.
             int propertyValue = Convert.ToInt32((sender as RadioButton).Tag.ToString());
-            Cmedia.XearSDK.CmErr ecErr;
-            Cmedia.XearSDK.SetProperty(
+            Zalrerel.XearSDK.CmErr ecErr;
+            Zalrerel.XearSDK.SetProperty(
                 _audEndptUID,
                 propertyName_XearMagicVoice_Mode,
                 propertyValue,

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using Cmedia;
+using Zalrerel;
 
 
 namespace ElmeZa.UI.EffectControls
@@ -43,10 +43,10 @@ namespace ElmeZa.UI.EffectControls
         public void RefreshAllControls()
         {
             var actEdptEnable = 0;
-            Cmedia.XearSDK.CmErr ecErr;
+            Zalrerel.XearSDK.CmErr ecErr;
             
             // A failed read leaves the control as it was and does not stop the level read below.
-            if (Cmedia.XearSDK.GetProperty(
+            if (Zalrerel.XearSDK.GetProperty(
                     _audEndptUID,
                     propertyName_Echo_Enable,
                     out actEdptEnable,
@@ -56,7 +56,7 @@ namespace ElmeZa.UI.EffectControls
             }
 
             var levelValue = 0;
-            if (Cmedia.XearSDK.GetProperty(
+            if (Zalrerel.XearSDK.GetProperty(
                     _audEndptUID,
                     propertyName_Echo_Level,
                     out levelValue,
@@ -79,8 +79,8 @@ namespace ElmeZa.UI.EffectControls
         private void Btn_Enable_Click(object sender, RoutedEventArgs e)
         {
             int actEdptEnable = (Btn_Enable.IsChecked == true ? 1 : 0);
-            Cmedia.XearSDK.CmErr ecErr;
-            Cmedia.XearSDK.SetProperty(_audEndptUID, 
+            Zalrerel.XearSDK.CmErr ecErr;
+            Zalrerel.XearSDK.SetProperty(_audEndptUID, 
                                         propertyName_Echo_Enable, 
                                         actEdptEnable, 
                                         out ecErr);
@@ -91,9 +91,9 @@ namespace ElmeZa.UI.EffectControls
             // Ticks are whole numbers in the 0 to 100 range, so the int cast keeps the exact
             // value.
             int propertyValue = (int)e.NewValue;
-            Cmedia.XearSDK.CmErr ecErr;
+            Zalrerel.XearSDK.CmErr ecErr;
 
-            Cmedia.XearSDK.SetProperty(_audEndptUID,
+            Zalrerel.XearSDK.SetProperty(_audEndptUID,
                 propertyName_Echo_Level,
                 propertyValue,
                 out ecErr

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using Cmedia;
+using Zalrerel;
 
 namespace ElmeZa.UI.EffectControls
 {
@@ -41,9 +41,9 @@ namespace ElmeZa.UI.EffectControls
         public void RefreshAllControls()
         {
             var actEdptEnable = 0;
-            Cmedia.XearSDK.CmErr ecErr;
+            Zalrerel.XearSDK.CmErr ecErr;
             
-            if (Cmedia.XearSDK.GetProperty(
+            if (Zalrerel.XearSDK.GetProperty(
                     _audEndptUID,
                     propertyName_KS_Enable,
                     out actEdptEnable,
@@ -56,7 +56,7 @@ namespace ElmeZa.UI.EffectControls
 
             // The level can be negative: the slider spans -12 to 12, and a read outside that range
             // is clamped by the slider.
-            if (Cmedia.XearSDK.GetProperty(
+            if (Zalrerel.XearSDK.GetProperty(
                     _audEndptUID,
                     propertyName_KS_Level,
                     out levelValue,
@@ -80,9 +80,9 @@ namespace ElmeZa.UI.EffectControls
         {
             // Only an explicit true counts as enabled; an unset checkbox sends 0.
             int actEdptEnable = (Btn_Enable.IsChecked == true ? 1 : 0);
-            Cmedia.XearSDK.CmErr ecErr;
+            Zalrerel.XearSDK.CmErr ecErr;
 
-            Cmedia.XearSDK.SetProperty(_audEndptUID,
+            Zalrerel.XearSDK.SetProperty(_audEndptUID,
                                         propertyName_KS_Enable,
                                         actEdptEnable,
                                         out ecErr);
@@ -93,9 +93,9 @@ namespace ElmeZa.UI.EffectControls
             // Casting to int truncates toward zero, but snapping to whole ticks keeps values such
             // as -3.0 exact.
             int propertyValue = (int)e.NewValue;
-            Cmedia.XearSDK.CmErr ecErr;
+            Zalrerel.XearSDK.CmErr ecErr;
 
-            Cmedia.XearSDK.SetProperty(_audEndptUID,
+            Zalrerel.XearSDK.SetProperty(_audEndptUID,
                 propertyName_KS_Level,
                 propertyValue,
                 out ecErr

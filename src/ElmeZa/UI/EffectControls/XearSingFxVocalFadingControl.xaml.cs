@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using Cmedia;
+using Zalrerel;
 
 namespace ElmeZa.UI.EffectControls
 {
@@ -40,10 +40,10 @@ namespace ElmeZa.UI.EffectControls
         public void RefreshAllControls()
         {
             var actEdptEnable = 0;
-            Cmedia.XearSDK.CmErr ecErr;
+            Zalrerel.XearSDK.CmErr ecErr;
             
             // A failed read leaves the checkbox unchanged, and the level is still read.
-            if (Cmedia.XearSDK.GetProperty(
+            if (Zalrerel.XearSDK.GetProperty(
                     _audEndptUID,
                     propertyName_VF_Enable,
                     out actEdptEnable,
@@ -54,7 +54,7 @@ namespace ElmeZa.UI.EffectControls
 
             var levelValue = 0;
 
-            if (Cmedia.XearSDK.GetProperty(
+            if (Zalrerel.XearSDK.GetProperty(
                     _audEndptUID,
                     propertyName_VF_Level,
                     out levelValue,
@@ -77,8 +77,8 @@ namespace ElmeZa.UI.EffectControls
         private void Btn_Enable_Click(object sender, RoutedEventArgs e)
         {
             int actEdptEnable = (Btn_Enable.IsChecked == true ? 1 : 0);
-            Cmedia.XearSDK.CmErr ecErr;
-            Cmedia.XearSDK.SetProperty(_audEndptUID, 
+            Zalrerel.XearSDK.CmErr ecErr;
+            Zalrerel.XearSDK.SetProperty(_audEndptUID, 
                                         propertyName_VF_Enable, 
                                         actEdptEnable, 
                                         out ecErr);
@@ -89,9 +89,9 @@ namespace ElmeZa.UI.EffectControls
             // Snapping to ticks keeps the value a whole number from 0 to 100, so the cast is
             // exact.
             int propertyValue = (int)e.NewValue;
-            Cmedia.XearSDK.CmErr ecErr;
+            Zalrerel.XearSDK.CmErr ecErr;
 
-            Cmedia.XearSDK.SetProperty(_audEndptUID,
+            Zalrerel.XearSDK.SetProperty(_audEndptUID,
                 propertyName_VF_Level,
                 propertyValue,
                 out ecErr

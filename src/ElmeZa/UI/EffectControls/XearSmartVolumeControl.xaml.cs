@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using Cmedia;
+using Zalrerel;
 using Microsoft.Win32;
 
 namespace ElmeZa.UI.EffectControls
@@ -42,8 +42,8 @@ namespace ElmeZa.UI.EffectControls
         public void RefreshAllControls()
         {
             int outputValue = 0;
-            Cmedia.XearSDK.CmErr ecErr;
-            if (Cmedia.XearSDK.GetProperty(_audEndptUID,
+            Zalrerel.XearSDK.CmErr ecErr;
+            if (Zalrerel.XearSDK.GetProperty(_audEndptUID,
                                         propertyName_SmartVolume_Enable,
                                         out outputValue,
                                         out ecErr))
@@ -54,7 +54,7 @@ namespace ElmeZa.UI.EffectControls
             // 更新 Level
             int outputValue2 = 0;
             // Each read is independent; a failure keeps that control's current value.
-            if (Cmedia.XearSDK.GetProperty(_audEndptUID,
+            if (Zalrerel.XearSDK.GetProperty(_audEndptUID,
                                         propertyName_SmartVolume_Level,
                                         out outputValue2,
                                         out ecErr))
@@ -65,7 +65,7 @@ namespace ElmeZa.UI.EffectControls
             }
 
             int outputValue3 = 0;
-            if (Cmedia.XearSDK.GetProperty(_audEndptUID,
+            if (Zalrerel.XearSDK.GetProperty(_audEndptUID,
                                         propertyName_SmartVolume_Mode,
                                         out outputValue3,
                                         out ecErr))
@@ -97,8 +97,8 @@ namespace ElmeZa.UI.EffectControls
         private void Btn_Enable_Click(object sender, RoutedEventArgs e)
         {
             int propertyValue = (Btn_Enable.IsChecked == true ? 1 : 0);
-            Cmedia.XearSDK.CmErr ecErr;
-            Cmedia.XearSDK.SetProperty(_audEndptUID,
+            Zalrerel.XearSDK.CmErr ecErr;
+            Zalrerel.XearSDK.SetProperty(_audEndptUID,
                                         propertyName_SmartVolume_Enable,
                                         propertyValue,
                                         out ecErr);
@@ -107,9 +107,9 @@ namespace ElmeZa.UI.EffectControls
         private void Slider_Level_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             int propertyValue = (int)e.NewValue;
-            Cmedia.XearSDK.CmErr ecErr;
+            Zalrerel.XearSDK.CmErr ecErr;
 
-            Cmedia.XearSDK.SetProperty(_audEndptUID,
+            Zalrerel.XearSDK.SetProperty(_audEndptUID,
                 propertyName_SmartVolume_Level,
                 propertyValue,
                 out ecErr
@@ -130,9 +130,9 @@ namespace ElmeZa.UI.EffectControls
             // The Tag is converted directly, not through ToString, so it must hold a numeric
             // string: 0 for Music, 1 for Speech.
             int propertyValue = Convert.ToInt32((sender as RadioButton).Tag);
-            Cmedia.XearSDK.CmErr ecErr;
+            Zalrerel.XearSDK.CmErr ecErr;
 
-            Cmedia.XearSDK.SetProperty(_audEndptUID,
+            Zalrerel.XearSDK.SetProperty(_audEndptUID,
                 propertyName_SmartVolume_Mode,
                 propertyValue,
                 out ecErr

@@ -1,4 +1,3 @@
-using makeflag;
 using System;
 using System.Collections.Generic;
 using System.Media;
@@ -62,8 +61,8 @@ namespace ElmeZa.UI.EffectControls
         public void RefreshAllControls()
         {
             int nEnable = 0;
-            Cmedia.XearSDK.CmErr err;
-            if (Cmedia.XearSDK.GetProperty(_audEndptUID, propertyName_SurroundHeadphone_Enable, out nEnable, out err))
+            Zalrerel.XearSDK.CmErr err;
+            if (Zalrerel.XearSDK.GetProperty(_audEndptUID, propertyName_SurroundHeadphone_Enable, out nEnable, out err))
             {
                 // Only 1 counts as enabled; any other value, such as 2, shows as off.
                 this.Btn_Enable.IsChecked = (nEnable == 1) ? true : false;
@@ -71,7 +70,7 @@ namespace ElmeZa.UI.EffectControls
 
 
             int nSelection = 0;
-            if (Cmedia.XearSDK.GetProperty(_audEndptUID, propertyName_SurroundHeadphone_Mode, out nSelection, out err))
+            if (Zalrerel.XearSDK.GetProperty(_audEndptUID, propertyName_SurroundHeadphone_Mode, out nSelection, out err))
             {
                 // Values other than 0 and 1 leave both mode buttons unchanged.
                 switch (nSelection)
@@ -87,7 +86,7 @@ namespace ElmeZa.UI.EffectControls
 
 
             int nRoomSizeSelection = 0;
-            if (Cmedia.XearSDK.GetProperty(_audEndptUID, propertyName_SurroundHeadphone_Roomsize, out nRoomSizeSelection, out err))
+            if (Zalrerel.XearSDK.GetProperty(_audEndptUID, propertyName_SurroundHeadphone_Roomsize, out nRoomSizeSelection, out err))
             {
                 // Room size values map inversely to size: 0 is Large, 2 is Small, matching the
                 // XAML Tags.
@@ -125,10 +124,10 @@ namespace ElmeZa.UI.EffectControls
         {
             int nStatus;
             nStatus = Btn_Enable.IsChecked == true ? 1 : 0;
-            Cmedia.XearSDK.CmErr err;
-            Cmedia.XearSDK.SetProperty(_audEndptUID, propertyName_SurroundHeadphone_Enable, nStatus, out err);
+            Zalrerel.XearSDK.CmErr err;
+            Zalrerel.XearSDK.SetProperty(_audEndptUID, propertyName_SurroundHeadphone_Enable, nStatus, out err);
             int nUseHP = 1;
-            Cmedia.XearSDK.SetProperty(_audEndptUID, propertyName_SurroundHeadphone_UseHP, nUseHP, out err);
+            Zalrerel.XearSDK.SetProperty(_audEndptUID, propertyName_SurroundHeadphone_UseHP, nUseHP, out err);
 
             // nStatus is only 0 or 1, so the byte cast cannot lose data.
             DriverInstance.getInstance().SetHIDStatus(_audEndptUID, propertyName_SurroundHeadphone_Enable, (byte)nStatus);
@@ -139,15 +138,15 @@ namespace ElmeZa.UI.EffectControls
             // The RadioButton Tag is the SDK mode value, so a Tag change in XAML changes what is
             // written.
             int nRadioButtonType = int.Parse((sender as System.Windows.Controls.RadioButton).Tag.ToString());
-            Cmedia.XearSDK.CmErr err;
-            Cmedia.XearSDK.SetProperty(_audEndptUID, propertyName_SurroundHeadphone_Mode, nRadioButtonType, out err);
+            Zalrerel.XearSDK.CmErr err;
+            Zalrerel.XearSDK.SetProperty(_audEndptUID, propertyName_SurroundHeadphone_Mode, nRadioButtonType, out err);
         }
 
         private void Btn_SurroundHeadphoneRoomSize_Click(object sender, RoutedEventArgs e)
         {
             int nRadioButtonRoomSize = int.Parse((sender as System.Windows.Controls.RadioButton).Tag.ToString());
-            Cmedia.XearSDK.CmErr err;
-            Cmedia.XearSDK.SetProperty(_audEndptUID, propertyName_SurroundHeadphone_Roomsize, nRadioButtonRoomSize, out err);
+            Zalrerel.XearSDK.CmErr err;
+            Zalrerel.XearSDK.SetProperty(_audEndptUID, propertyName_SurroundHeadphone_Roomsize, nRadioButtonRoomSize, out err);
         }
 
         /// <summary>

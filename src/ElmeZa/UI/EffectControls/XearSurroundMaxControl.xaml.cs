@@ -36,8 +36,8 @@ namespace ElmeZa.UI.EffectControls
         public void RefreshAllControls()
         {
             int nEnable = 0;
-            Cmedia.XearSDK.CmErr err;
-            if (Cmedia.XearSDK.GetProperty(_audEndptUID, propertyName_XSM_Enable, out nEnable, out err))
+            Zalrerel.XearSDK.CmErr err;
+            if (Zalrerel.XearSDK.GetProperty(_audEndptUID, propertyName_XSM_Enable, out nEnable, out err))
             {
                 // Only 1 shows as enabled; a failed read leaves the checkbox as it was.
                 this.Btn_Enable.IsChecked = (nEnable == 1) ? true : false;
@@ -54,8 +54,8 @@ namespace ElmeZa.UI.EffectControls
         {
             int nStatus;
             nStatus = Btn_Enable.IsChecked == true ? 1 : 0;
-            Cmedia.XearSDK.CmErr err;
-            Cmedia.XearSDK.SetProperty(_audEndptUID, propertyName_XSM_Enable, nStatus, out err);
+            Zalrerel.XearSDK.CmErr err;
+            Zalrerel.XearSDK.SetProperty(_audEndptUID, propertyName_XSM_Enable, nStatus, out err);
         }
     }
 }

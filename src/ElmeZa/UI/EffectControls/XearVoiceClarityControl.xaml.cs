@@ -1,4 +1,3 @@
-using makeflag;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -42,14 +41,14 @@ namespace ElmeZa.UI.EffectControls
         public void RefreshAllControls()
         {
             int nEnable = 0;
-            Cmedia.XearSDK.CmErr err;
-            if (Cmedia.XearSDK.GetProperty(_audEndptUID, propertyName_VoiceClarity_Enable, out nEnable, out err))
+            Zalrerel.XearSDK.CmErr err;
+            if (Zalrerel.XearSDK.GetProperty(_audEndptUID, propertyName_VoiceClarity_Enable, out nEnable, out err))
             {
                 this.Btn_Enable.IsChecked = (nEnable == 1) ? true : false;
             }
 
             int nLevel = 0;
-            if (Cmedia.XearSDK.GetProperty(_audEndptUID, propertyName_VoiceClarity_Level, out nLevel, out err))
+            if (Zalrerel.XearSDK.GetProperty(_audEndptUID, propertyName_VoiceClarity_Level, out nLevel, out err))
             {
                 // The slider clamps to its Minimum and Maximum, so an out-of-range SDK value is
                 // stored clamped on the write-back.
@@ -57,7 +56,7 @@ namespace ElmeZa.UI.EffectControls
             }
 
             int nNS = 0;
-            if (Cmedia.XearSDK.GetProperty(_audEndptUID, propertyName_VoiceClarity_NoisesuppLevel, out nNS, out err))
+            if (Zalrerel.XearSDK.GetProperty(_audEndptUID, propertyName_VoiceClarity_NoisesuppLevel, out nNS, out err))
             {
                 this.Slider_NS.Value = nNS;
             }
@@ -76,16 +75,16 @@ namespace ElmeZa.UI.EffectControls
         {
             int nStatus;
             nStatus = Btn_Enable.IsChecked == true ? 1 : 0;
-            Cmedia.XearSDK.CmErr err;
-            Cmedia.XearSDK.SetProperty(_audEndptUID, propertyName_VoiceClarity_Enable, nStatus, out err);
+            Zalrerel.XearSDK.CmErr err;
+            Zalrerel.XearSDK.SetProperty(_audEndptUID, propertyName_VoiceClarity_Enable, nStatus, out err);
         }
 
         private void Slider_Level_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             // The cast truncates toward zero, so a drag to 2.7 writes 2.
             int nLevel = (int)e.NewValue;
-            Cmedia.XearSDK.CmErr err;
-            Cmedia.XearSDK.SetProperty(_audEndptUID, propertyName_VoiceClarity_Level, nLevel, out err);
+            Zalrerel.XearSDK.CmErr err;
+            Zalrerel.XearSDK.SetProperty(_audEndptUID, propertyName_VoiceClarity_Level, nLevel, out err);
         }
 
         /// <summary>
@@ -103,8 +102,8 @@ namespace ElmeZa.UI.EffectControls
         private void Slider_NS_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             int nLevel = (int)e.NewValue;
-            Cmedia.XearSDK.CmErr err;
-            Cmedia.XearSDK.SetProperty(_audEndptUID, propertyName_VoiceClarity_NoisesuppLevel, nLevel, out err);
+            Zalrerel.XearSDK.CmErr err;
+            Zalrerel.XearSDK.SetProperty(_audEndptUID, propertyName_VoiceClarity_NoisesuppLevel, nLevel, out err);
         }
 
         private void Btn_Reset_NS_Click(object sender, RoutedEventArgs e)

@@ -24,8 +24,8 @@ namespace ElmeZa.UI.EffectControls {
                 ComboBox_EnvMode.SelectedIndex = value;
                 if (_currentEnvMode != value) {
                     _currentEnvMode = value;
-                    Cmedia.XearSDK.CmErr err;
-                    Cmedia.XearSDK.SetProperty(_audEndptUID, propertyName_EM_Mode, _currentEnvMode, out err);
+                    Zalrerel.XearSDK.CmErr err;
+                    Zalrerel.XearSDK.SetProperty(_audEndptUID, propertyName_EM_Mode, _currentEnvMode, out err);
                     CheckModeButton();
                 }
             }
@@ -46,17 +46,17 @@ namespace ElmeZa.UI.EffectControls {
         public void RefreshAllControls() {
             int enable = 0;
             int mode, roomSize;
-            Cmedia.XearSDK.CmErr err;
-            if (Cmedia.XearSDK.GetProperty(_audEndptUID, propertyName_EM_Enable, out enable, out err)) {
+            Zalrerel.XearSDK.CmErr err;
+            if (Zalrerel.XearSDK.GetProperty(_audEndptUID, propertyName_EM_Enable, out enable, out err)) {
                 Btn_Enable.IsChecked = enable == 1;
             }
             mode = 0;
-            if (Cmedia.XearSDK.GetProperty(_audEndptUID, propertyName_EM_Mode, out mode, out err)) {
+            if (Zalrerel.XearSDK.GetProperty(_audEndptUID, propertyName_EM_Mode, out mode, out err)) {
                 System.Console.WriteLine("Get propertyName_EM_Mode: {0}", mode);
                 CurrentEnvMode = mode;
             }
             roomSize = 0;
-            if (Cmedia.XearSDK.GetProperty(_audEndptUID, propertyName_EM_RoomSize, out roomSize, out err)) {
+            if (Zalrerel.XearSDK.GetProperty(_audEndptUID, propertyName_EM_RoomSize, out roomSize, out err)) {
                 if (roomSize == 0) {
                     RadioButton_RoomSizeSmall.IsChecked = true;
                     return;
@@ -79,8 +79,8 @@ namespace ElmeZa.UI.EffectControls {
         
         private void Btn_Enable_Click(object sender, System.Windows.RoutedEventArgs e) {
             int enable = Btn_Enable.IsChecked.GetValueOrDefault() ? 1 : 0;
-            Cmedia.XearSDK.CmErr err;
-            Cmedia.XearSDK.SetProperty(_audEndptUID, propertyName_EM_Enable, enable, out err);
+            Zalrerel.XearSDK.CmErr err;
+            Zalrerel.XearSDK.SetProperty(_audEndptUID, propertyName_EM_Enable, enable, out err);
         }
         
         private void Btn_EMRoomSize_Click(object sender, System.Windows.RoutedEventArgs e) {
@@ -88,8 +88,8 @@ namespace ElmeZa.UI.EffectControls {
             if (button != null) {
                 int roomSize = System.Convert.ToInt32(button.Tag.ToString());
                 System.Console.WriteLine("Clicked RoomSize: {0}", roomSize);
-                Cmedia.XearSDK.CmErr err;
-                Cmedia.XearSDK.SetProperty(_audEndptUID, propertyName_EM_RoomSize, roomSize, out err);
+                Zalrerel.XearSDK.CmErr err;
+                Zalrerel.XearSDK.SetProperty(_audEndptUID, propertyName_EM_RoomSize, roomSize, out err);
             }
         }
         
@@ -98,8 +98,8 @@ namespace ElmeZa.UI.EffectControls {
             if (button != null) {
                 int mode = System.Convert.ToInt32(button.Tag.ToString());
                 System.Console.WriteLine("Clicked ModeButton: {0}", mode);
-                Cmedia.XearSDK.CmErr err;
-                Cmedia.XearSDK.SetProperty(_audEndptUID, propertyName_EM_Mode, mode, out err);
+                Zalrerel.XearSDK.CmErr err;
+                Zalrerel.XearSDK.SetProperty(_audEndptUID, propertyName_EM_Mode, mode, out err);
             }
         }
         

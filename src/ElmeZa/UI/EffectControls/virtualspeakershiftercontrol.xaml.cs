@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Cmedia;
+using Zalrerel;
 using ElmeZa.UI.Driver;
 using Newtonsoft.Json.Serialization;
-using static Cmedia.XearSDK;
+using static Zalrerel.XearSDK;
 using Newtonsoft.Json.Linq;
 using System.Threading;
 

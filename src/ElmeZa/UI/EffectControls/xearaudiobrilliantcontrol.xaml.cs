@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using static Cmedia.XearSDK;
+using static Zalrerel.XearSDK;
 using ElmeZa.UI.Driver;
 
 namespace ElmeZa.UI.EffectControls

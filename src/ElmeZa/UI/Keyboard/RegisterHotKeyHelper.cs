@@ -79,12 +79,12 @@ namespace ElmeZa.UI.Keyboard
         private void ThreeDAudioEnableHandling()
         {
             int result = 0;
-            Cmedia.XearSDK.CmErr err;
-            Cmedia.XearSDK.GetProperty(DriverInstance.getInstance().headtrackingDevice.Item1, "HeadTracking_Enable", out result, out err);
+            Zalrerel.XearSDK.CmErr err;
+            Zalrerel.XearSDK.GetProperty(DriverInstance.getInstance().headtrackingDevice.Item1, "HeadTracking_Enable", out result, out err);
             // Flips the flag: a reading of 1 becomes 0, and any other value, including 0, becomes
             // 1.
             int targetValue = result == 1 ? 0 : 1;
-            Cmedia.XearSDK.SetProperty(DriverInstance.getInstance().headtrackingDevice.Item1, "HeadTracking_Enable", targetValue, out err);
+            Zalrerel.XearSDK.SetProperty(DriverInstance.getInstance().headtrackingDevice.Item1, "HeadTracking_Enable", targetValue, out err);
         }
 
         private void ThreeDAudioAutoResetHandling()

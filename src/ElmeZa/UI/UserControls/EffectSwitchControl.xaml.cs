@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using static Cmedia.XearSDK;
+using static Zalrerel.XearSDK;
 using ElmeZa.UI.Driver;
 
 namespace ElmeZa.UI.UserControls
@@ -60,7 +60,7 @@ namespace ElmeZa.UI.UserControls
             int outDat;
             CmErr err;
             // On a failed read the checkbox keeps its current state.
-            if (Cmedia.XearSDK.GetProperty(AudioEndpointUID, propertyKeyName, out outDat, out err))
+            if (Zalrerel.XearSDK.GetProperty(AudioEndpointUID, propertyKeyName, out outDat, out err))
             {
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
@@ -74,7 +74,7 @@ namespace ElmeZa.UI.UserControls
             // user wants.
             int intVal = CheckBox_EffectSwitch.IsChecked == true ? 1 : 0;
             CmErr err;
-            if (Cmedia.XearSDK.SetProperty(AudioEndpointUID, propertyKeyName, intVal, out err))
+            if (Zalrerel.XearSDK.SetProperty(AudioEndpointUID, propertyKeyName, intVal, out err))
             {
                 // The HID status is sent only after the SDK write succeeds, so the two stay in
                 // step.

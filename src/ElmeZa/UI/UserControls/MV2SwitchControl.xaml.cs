@@ -61,7 +61,7 @@ namespace ElmeZa.UI.UserControls
                 // Reading this takes two steps: the current profile name comes from the "Settings"
                 // section, and that name is then used as the section to read LastTarget from. So
                 // each profile keeps its own last target.
-                string profile = iniMagicVoice2.ReadString("ProfileName", "Settings", null);
+                string profile = iniMagicVoice2.ReadString("ProfileName", "", "Settings");
                 string lastTarget = iniMagicVoice2.ReadString("LastTarget", "", profile);
                 // Known names re-apply their stored target before enabling. An empty or unknown
                 // value enables the changer without setting a target, so it keeps whatever target

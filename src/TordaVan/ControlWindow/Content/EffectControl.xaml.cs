@@ -7,7 +7,7 @@
  * are queued on the dispatcher and refresh either every control or only the first control that
  * lists a given property name.
  */
-using Cmedia.XearSDK;
+using static Zalrerel.XearSDK;
 using System;
 using System.Collections.Generic;
 using System.Windows;

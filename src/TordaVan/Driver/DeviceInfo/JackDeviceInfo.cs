@@ -4,7 +4,7 @@
  * capture controls, and licenseCategoryList decides which effects and whether the head-tracking
  * title cover appear.
  */
-using Cmedia.XearSDK;
+using static Zalrerel.XearSDK;
 using System;
 using System.Collections.Generic;
 

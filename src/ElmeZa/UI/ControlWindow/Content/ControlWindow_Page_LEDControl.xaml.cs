@@ -8,6 +8,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
 using ElmeZa.UI.Driver;
+using DeviceInfo = ElmeZa.UI.Driver.DeviceInfo;
 using WindowConstantDefinition;
 
 

@@ -1,4 +1,4 @@
-using Cmedia.FirmwareUpdateSDK;
+using Zalrerel.FirmwareUpdateSDK;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -84,7 +84,7 @@ namespace ElmeZa.UI.ControlWindow.Content
 
 		private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
-            Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri));
+            Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
             e.Handled = true;
         }
 
@@ -115,7 +115,7 @@ namespace ElmeZa.UI.ControlWindow.Content
 		private void Button_Website_Click(object sender, RoutedEventArgs e)
 		{
 			// The address shown on the button is reused as the host of an http URL.
-			Process.Start(string.Format("http://{0}", Button_Website.Content));
+			Process.Start(new ProcessStartInfo(string.Format("http://{0}", Button_Website.Content)) { UseShellExecute = true });
 		}
 
 		private void Button_FWUpdate_Click(object sender, RoutedEventArgs e)

@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using WindowConstantDefinition;
 using ElmeZa.UI.Driver.DeviceInfo;
-using static Cmedia.XearSDK;
+using static Zalrerel.XearSDK;
 
 namespace ElmeZa.UI.ControlWindow.Content
 {

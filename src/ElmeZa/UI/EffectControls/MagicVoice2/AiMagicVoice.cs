@@ -531,7 +531,7 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
         {
             // Writing 1 marks estimation as not done, since 0 is the done value checked by
             // IsPitchEstimationDone.
-            return ToolsHelper.SetRegistryDataInt(RVC_REG_SUB_KEY, "PitchEstResult", "1");
+            return ToolsHelper.SetRegistryDataInt(RVC_REG_SUB_KEY, "PitchEstResult", 1);
         }
 
 

@@ -2,7 +2,7 @@ using System;
 using System.Windows.Controls;
 using System.Windows.Media;
 using ElmeZa.UI.Helpers;
-using static Cmedia.XearSDK;
+using static Zalrerel.XearSDK;
 
 namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
 {
@@ -99,7 +99,7 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
                 for (int i = 0; i < 2; i++)
                 {
                     
-                    Cmedia.XearSDK.GetProperty(
+                    Zalrerel.XearSDK.GetProperty(
                         _endpointUID,
                         "VolumeLevelScalar",
                         out float[] volumeOut,
@@ -218,11 +218,11 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
 
             // Channel -1 is passed to read the volume used as the base for all channels.
             int channelId = -1;
-            Cmedia.XearSDK.GetProperty(_endpointUID, "VolumeLevelScalar", out float[] volumeOut, out CmErr property_err, new int[] { channelId });
+            Zalrerel.XearSDK.GetProperty(_endpointUID, "VolumeLevelScalar", out float[] volumeOut, out CmErr property_err, new int[] { channelId });
             // The loop runs to _channelCount inclusive, one more than the channel count.
             for (channelId = 0; channelId <= this._channelCount; channelId++)
             {
-                Cmedia.XearSDK.SetProperty(
+                Zalrerel.XearSDK.SetProperty(
                     this._endpointUID,
                     "VolumeLevelScalar",
                     new ChannelVolume
@@ -248,7 +248,7 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
                 channelId = 1;
                 while (channelId <= this._channelCount)
                 {
-                    Cmedia.XearSDK.SetProperty(
+                    Zalrerel.XearSDK.SetProperty(
                         this._endpointUID,
                         "VolumeLevelScalar",
                         new ChannelVolume
@@ -275,7 +275,7 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
                 channelId = 0;
                 while (channelId <= this._channelCount - 1)
                 {
-                    Cmedia.XearSDK.SetProperty(
+                    Zalrerel.XearSDK.SetProperty(
                         this._endpointUID,
                         "VolumeLevelScalar",
                         new ChannelVolume

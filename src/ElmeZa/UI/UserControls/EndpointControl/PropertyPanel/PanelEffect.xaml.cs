@@ -6,7 +6,7 @@ using ElmeZa.UI.ControlWindow.Content;
 using ElmeZa.UI.Driver;
 using ElmeZa.UI.Driver.DeviceInfo;
 using ElmeZa.UI.Driver.Settings;
-using static Cmedia.XearSDK;
+using static Zalrerel.XearSDK;
 
 namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
 {
@@ -120,7 +120,7 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
                     if (Enum.TryParse(item.Key, out CmLicenseCategory categoryRet))
                     {
                         DriverInstance.getInstance().GetPropertyKeyName(_devInfo.dataFlow, categoryRet, ref name);
-                        Cmedia.XearSDK.SetProperty(_devInfo.audEndptUID, name, (int)Convert.ToInt16(item.Value), out CmErr property_err);
+                        Zalrerel.XearSDK.SetProperty(_devInfo.audEndptUID, name, (int)Convert.ToInt16(item.Value), out CmErr property_err);
                     }
                 }
             }
@@ -136,9 +136,9 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
                     }
                     string propertyName = "";
                     DriverInstance.getInstance().GetPropertyKeyName(_devInfo.dataFlow, licenseObj, ref propertyName);
-                    Cmedia.XearSDK.GetProperty(_devInfo.audEndptUID, propertyName, out int index, out CmErr property_err);
+                    Zalrerel.XearSDK.GetProperty(_devInfo.audEndptUID, propertyName, out int index, out CmErr property_err);
                     effectStatus.properties[licenseObj.ToString()] = index;
-                    Cmedia.XearSDK.SetProperty(_devInfo.audEndptUID, propertyName, 0, out property_err);
+                    Zalrerel.XearSDK.SetProperty(_devInfo.audEndptUID, propertyName, 0, out property_err);
                 }
             }
             // Saved after both branches, so the on/off flag persists with the values.

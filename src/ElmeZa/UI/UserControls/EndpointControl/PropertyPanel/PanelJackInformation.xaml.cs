@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using static Cmedia.XearSDK;
+using static Zalrerel.XearSDK;
 using System.Windows.Media.Animation;
 using ElmeZa.UI.Driver;
 using ElmeZa.UI.Driver.DeviceInfo;

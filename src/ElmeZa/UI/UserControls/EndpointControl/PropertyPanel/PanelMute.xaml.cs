@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 
-using static Cmedia.XearSDK;
+using static Zalrerel.XearSDK;
 
 namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
 {
@@ -50,7 +50,7 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
         public void UpdateUI()
         {
             CmErr err;
-            if (Cmedia.XearSDK.GetProperty(_endpointUID, "MutingState", out int outDat, out err))
+            if (Zalrerel.XearSDK.GetProperty(_endpointUID, "MutingState", out int outDat, out err))
             {
                 // The UI-thread write goes through BeginInvoke so UpdateUI can be called from a
                 // worker thread.
@@ -70,7 +70,7 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
         {
             // IsChecked has already toggled when Click fires, so the new checkbox state is the
             // state being written.
-            Cmedia.XearSDK.SetProperty(_endpointUID, "MutingState", Button_Mute.IsChecked == true ? 1 : 0, out CmErr err);
+            Zalrerel.XearSDK.SetProperty(_endpointUID, "MutingState", Button_Mute.IsChecked == true ? 1 : 0, out CmErr err);
         }
     }
 }

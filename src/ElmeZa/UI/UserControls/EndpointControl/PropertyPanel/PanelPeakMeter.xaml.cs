@@ -6,7 +6,7 @@ using System.Linq;
 using System.Threading;
 using NAudio.CoreAudioApi;
 using NAudio.Wave;
-using static Cmedia.XearSDK;
+using static Zalrerel.XearSDK;
 
 namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
 {

@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
-using static Cmedia.XearSDK;
+using static Zalrerel.XearSDK;
 using System.Collections.ObjectModel;
 
 namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel

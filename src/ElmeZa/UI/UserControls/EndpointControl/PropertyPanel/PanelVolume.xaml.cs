@@ -3,7 +3,7 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using static Cmedia.XearSDK;
+using static Zalrerel.XearSDK;
 
 namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
 {
@@ -124,12 +124,12 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
             CmErr err;
             // The slider's 0-100 value is divided by 100 for the scalar, so 75 is sent as 0.75;
             // channel -1 is the master channel.
-            Cmedia.XearSDK.SetProperty(_endpointUID, "VolumeLevelScalar", new ChannelVolume() { Channel = channel, Volume = (VolumeScalar / 100.0f) }, out err);
+            Zalrerel.XearSDK.SetProperty(_endpointUID, "VolumeLevelScalar", new ChannelVolume() { Channel = channel, Volume = (VolumeScalar / 100.0f) }, out err);
             if (CheckBox_UnitChange.IsChecked == true)//dB
             {
                 // The dB value is read back after the write so the label matches what the device
                 // now reports.
-                if (Cmedia.XearSDK.GetProperty(_endpointUID, "VolumeLevel", out float[] outDatFloat, out err, new[] { -1 }))
+                if (Zalrerel.XearSDK.GetProperty(_endpointUID, "VolumeLevel", out float[] outDatFloat, out err, new[] { -1 }))
                 {
                     Console.WriteLine("dB value: {0}", outDatFloat[0]);
                     this.Dispatcher.BeginInvoke(new Action(() =>
