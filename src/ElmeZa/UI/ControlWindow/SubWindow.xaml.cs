@@ -11,10 +11,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using TordaVan.ControlWindow.Content;
-using TordaVan.ControlWindow.Content.WindowConstantDefinition;
+using ElmeZa.UI.ControlWindow.Content;
+using WindowConstantDefinition;
 
-namespace TordaVan.ControlWindow
+namespace ElmeZa.UI.ControlWindow
 {
     /// <summary>
     /// SubWindow.xaml 的互動邏輯

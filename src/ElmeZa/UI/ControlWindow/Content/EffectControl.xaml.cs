@@ -12,11 +12,11 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using TordaVan.Driver;
-using TordaVan.Driver.DeviceInfo;
-using TordaVan.EffectControls;
+using ElmeZa.UI.Driver;
+using ElmeZa.UI.Driver.DeviceInfo;
+using ElmeZa.UI.EffectControls;
 
-namespace TordaVan.ControlWindow.Content
+namespace ElmeZa.UI.ControlWindow.Content
 {
     /// <summary>
     /// EffectControl.xaml 的互動邏輯

@@ -7,7 +7,7 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 
-namespace TordaVan.ControlWindow
+namespace ElmeZa.UI.ControlWindow
 {
     /// <summary>
     /// SubWindowTitleCover.xaml 的互動邏輯

@@ -1,6 +1,6 @@
 /*
  * Edits one auto-switch entry: an app name, an executable path, an icon and a linked sound
- * profile. On load it fills the profile choices from the driver's profile keys and shows any saved
+ * profile. On load it fills the profile choices from the driver's profile names and shows any saved
  * icon. The browse and icon buttons only change the preview. Save copies the text boxes into
  * widgetName and appPath, validates them, and writes them and the chosen profile into the shared
  * template. It then stores the icon as a PNG, adds the template to the driver's collection only
@@ -15,16 +15,16 @@ using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
-using TordaVan.Driver;
-using TordaVan.Driver.Profiles;
-using TordaVan.Helpers;
+using ElmeZa.UI.Driver;
+using ElmeZa.UI.Driver.Profiles;
+using ElmeZa.UI.Helpers;
 
-namespace TordaVan.ControlWindow.Content.ProfileAutoSwitch
+namespace ElmeZa.UI.ControlWindow.Content.AutoSwitch
 {
     /// <summary>
-    /// AppAutoSwitchControl.xaml 的互動邏輯
+    /// AutoSwitchSettingControl.xaml 的互動邏輯
     /// </summary>
-    public partial class AppAutoSwitchControl : UserControl
+    public partial class AutoSwitchSettingControl : UserControl
     {
         /// <summary>
         /// Save writes into this object. Only when isNewConfig is true is it handed to
@@ -39,14 +39,16 @@ namespace TordaVan.ControlWindow.Content.ProfileAutoSwitch
         private String oldWidgetName = "";
         private String oldAppPath = "";
         private bool isNewConfig = false;
-        public AppAutoSwitchControl(AutoSwitchTemplate template, bool isNewConfig = false)
+        public AutoSwitchSettingControl(AutoSwitchTemplate template, bool isNewConfig = false)
         {
             InitializeComponent();
-            this.DataContext = this;
+            this.Name = "AutoSwitchSettingControl";
 
             this.template = template;
             widgetName = template.widgetName;
             appPath = template.appPath;
+            // Set after the two values, so the text boxes' bindings show the entry being edited.
+            this.DataContext = this;
             this.isNewConfig = isNewConfig;
             oldWidgetName = widgetName;
             oldAppPath = appPath;
@@ -55,7 +57,7 @@ namespace TordaVan.ControlWindow.Content.ProfileAutoSwitch
         public string widgetName { get; set; }
         public string appPath { get; set; }
 
-        private void AppAutoSwitchControl_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        private void AutoSwitchSettingControl_Loaded(object sender, System.Windows.RoutedEventArgs e)
         {
             // Profiles are listed before the icon loads. This call also resets
             // template.bindingProfileName to Default when its profile is no longer listed.
@@ -149,15 +151,7 @@ namespace TordaVan.ControlWindow.Content.ProfileAutoSwitch
 
         private void InitBindingProfile()
         {
-            var keys = DriverInstance.getInstance().ProfileCollection.Keys.ToList();
-            List<String> nameList = new List<string>();
-            foreach (String key in keys)
-            {
-                // Each key is cut after its last underscore, so a key ending in _Music lists
-                // Music. A key without an underscore gives LastIndexOf -1, so the whole key is
-                // kept.
-                nameList.Add(key.Substring(key.LastIndexOf("_") + 1));
-            }
+            List<String> nameList = DriverInstance.getInstance().ProfileCollection.Select(x => x.profileName).ToList();
             this.ComboBox_Profile.ItemsSource = nameList;
             // An entry bound to a profile that is no longer listed is switched to Default here.
             // The template is changed at once, before any Save.
@@ -289,7 +283,7 @@ namespace TordaVan.ControlWindow.Content.ProfileAutoSwitch
         /// </summary>
         private bool IsWidgetNameUnique()
         {
-            foreach (TordaVan.Driver.Profiles.AutoSwitchTemplate template in DriverInstance.getInstance().AutoSwitchCollection)
+            foreach (ElmeZa.UI.Driver.Profiles.AutoSwitchTemplate template in DriverInstance.getInstance().AutoSwitchCollection)
             {
                 if (widgetName.Equals(template.widgetName))
                 {
@@ -304,7 +298,7 @@ namespace TordaVan.ControlWindow.Content.ProfileAutoSwitch
         /// </summary>
         private bool IsAppUnique()
         {
-            foreach (TordaVan.Driver.Profiles.AutoSwitchTemplate template in DriverInstance.getInstance().AutoSwitchCollection)
+            foreach (ElmeZa.UI.Driver.Profiles.AutoSwitchTemplate template in DriverInstance.getInstance().AutoSwitchCollection)
             {
                 if (appPath.Equals(template.appPath))
                 {

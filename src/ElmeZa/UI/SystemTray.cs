@@ -14,9 +14,9 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Forms;
 using MessageBox = System.Windows.MessageBox;
-using TordaVan.Properties;
+using ElmeZa.UI.Properties;
 
-namespace TordaVan
+namespace ElmeZa.UI
 {
     public class SystemTray : IDisposable
     {
@@ -28,6 +28,10 @@ namespace TordaVan
         private NotifyIcon _notifyIcon;
         private ToolStripMenuItem _OpenMenuItem;
         private ToolStripMenuItem _exitMenuItem;
+        /// <summary>
+        /// Set by ShowTray; while false the Open item is disabled.
+        /// </summary>
+        private bool _hasDevice = true;
         #endregion field
 
         #region event
@@ -49,7 +53,7 @@ namespace TordaVan
             // Try user icon first, fallback to embedded icon
             string userIconPath = Path.Combine(
                 AppDomain.CurrentDomain.BaseDirectory,
-                global::TordaVan.Properties.Resources.IconPath);
+                global::ElmeZa.UI.Properties.Resources.IconPath);
             // A file at the resource-named path under the base directory takes priority over the
             // embedded icon.
             if (File.Exists(userIconPath))
@@ -60,7 +64,7 @@ namespace TordaVan
             }
             else
             {
-                this._notifyIcon.Icon = global::TordaVan.Properties.Resources.Icon;
+                this._notifyIcon.Icon = global::ElmeZa.UI.Properties.Resources.Icon;
             }
 
             // The menu starts empty and is built in this handler, not here.
@@ -90,6 +94,16 @@ namespace TordaVan
                 _notifyIcon.Dispose();
                 _notifyIcon = null;
             }
+        }
+
+        /// <summary>
+        /// Shows the icon. Without a device the Open item is disabled from the next opening of the
+        /// menu, so the tray cannot bring back the window that MainWindow hid.
+        /// </summary>
+        public void ShowTray(bool hasDevice)
+        {
+            _hasDevice = hasDevice;
+            this._notifyIcon.Visible = true;
         }
 
         private string GetAppTitle()
@@ -134,8 +148,8 @@ namespace TordaVan
                 _exitMenuItem.ToolTipText = closeLabel + " " + GetAppTitle();
             }
 
-            // Both items are re-enabled on every opening, whichever branch ran.
-            _OpenMenuItem.Enabled = true;
+            // Both items are set on every opening, whichever branch ran; Open only with a device.
+            _OpenMenuItem.Enabled = _hasDevice;
             _exitMenuItem.Enabled = true;
         }
 

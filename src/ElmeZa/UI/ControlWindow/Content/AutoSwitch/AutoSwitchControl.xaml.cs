@@ -6,28 +6,28 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using TordaVan.Driver;
+using ElmeZa.UI.Driver;
 using System.IO.Pipes;
-using TordaVan.Driver.Profiles;
+using ElmeZa.UI.Driver.Profiles;
 using System.Security.Authentication;
-using TordaVan.ControlWindow;
-using TordaVan.UserControls;
+using ElmeZa.UI.ControlWindow;
+using ElmeZa.UI.UserControls;
 
-namespace TordaVan.ControlWindow.Content.ProfileAutoSwitch
+namespace ElmeZa.UI.ControlWindow.Content.AutoSwitch
 {
     /// <summary>
-    /// ProfileAutoSwitchControl.xaml 的互動邏輯
+    /// AutoSwitchControl.xaml 的互動邏輯
     /// </summary>
-    public partial class ProfileAutoSwitchControl : UserControl
+    public partial class AutoSwitchControl : UserControl
     {
-        public ProfileAutoSwitchControl()
+        public AutoSwitchControl()
         {
             InitializeComponent();
-            this.Name = "ProfileAutoSwitchControl";
+            this.Name = "AutoSwitchControl";
         }
-        private void ProfileAutoSwitchControl_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        private void AutoSwitchControl_Loaded(object sender, System.Windows.RoutedEventArgs e)
         {
-            Helpers.LogHelper.Trace("", "ProfileAutoSwitchControl_Loaded");
+            Helpers.LogHelper.Trace("", "AutoSwitchControl_Loaded");
             RefreshPanel();
         }
 
@@ -36,7 +36,7 @@ namespace TordaVan.ControlWindow.Content.ProfileAutoSwitch
             System.Windows.Window win = System.Windows.Window.GetWindow(this);
             // A blank template with isNewConfig set to true makes the editor add the entry on
             // Save.
-            TordaVan.ControlWindow.SubWindow subWin = new TordaVan.ControlWindow.SubWindow(new TordaVan.ControlWindow.Content.ProfileAutoSwitch.AppAutoSwitchControl(new Driver.Profiles.AutoSwitchTemplate(), true), false);
+            ElmeZa.UI.ControlWindow.SubWindow subWin = new ElmeZa.UI.ControlWindow.SubWindow(new ElmeZa.UI.ControlWindow.Content.AutoSwitch.AutoSwitchSettingControl(new Driver.Profiles.AutoSwitchTemplate(), true), false);
             // Centres the dialog over the main window. For example, a 1200-wide main window at
             // Left 100 and a 600-wide dialog give Left 100 + 300 = 400.
             double left = (System.Windows.Application.Current.MainWindow.Width - subWin.Width) / 2;
@@ -60,7 +60,7 @@ namespace TordaVan.ControlWindow.Content.ProfileAutoSwitch
             this.Panel_Apps.Children.Clear();
             foreach (AutoSwitchTemplate template in DriverInstance.getInstance().AutoSwitchCollection)
             {
-                var widget = new UserControls.ProfileAutoSwitchItemControl(template);
+                var widget = new UserControls.AutoSwitchItemControl(template);
                 widget.RefreshPanel += RefreshEvent;
                 this.Panel_Apps.Children.Add(widget);
             }
