@@ -36,6 +36,11 @@ namespace ElmeZa.UI.EffectControls.HeadTracking
         private volatile bool bHeadTrackingOrientationEnable = false;
 
         private Timer checkTimer;
+        /// <summary>
+        /// The warning's last requested state, so the check timer never reads Visibility off the UI
+        /// thread. The warning starts hidden.
+        /// </summary>
+        private bool bWarningShown = false;
         private Timer redrawTimer;
         /// <summary>
         /// 40 ms gives 25 redraws per second.
@@ -246,7 +251,7 @@ namespace ElmeZa.UI.EffectControls.HeadTracking
         }
 
         /// <summary>
-        /// Runs on a thread-pool thread. It reads Visibility directly but writes it through the
+        /// Runs on a thread-pool thread. It reads bWarningShown and writes Visibility through the
         /// Dispatcher.
         /// </summary>
         private void OnCheckRxDeviceConnection()
@@ -259,14 +264,15 @@ namespace ElmeZa.UI.EffectControls.HeadTracking
             {
                 // Nothing is done while the state already matches, so the UI thread is not flooded
                 // every second.
-                if (ucWarningDialog.Visibility == Visibility.Visible) return;
+                if (bWarningShown) return;
                 show = true;
             }
             else
             {
-                if (ucWarningDialog.Visibility == Visibility.Hidden) return;
+                if (!bWarningShown) return;
                 show = false;
             }
+            bWarningShown = show;
             Dispatcher.BeginInvoke(new System.Action(() => { ucWarningDialog.Visibility = show ? Visibility.Visible : Visibility.Hidden; }));
         }
 
