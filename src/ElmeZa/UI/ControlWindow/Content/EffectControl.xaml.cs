@@ -7,16 +7,16 @@
  * are queued on the dispatcher and refresh either every control or only the first control that
  * lists a given property name.
  */
-using Cmedia.XearSDK;
+using static Zalrerel.XearSDK;
 using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using TordaVan.Driver;
-using TordaVan.Driver.DeviceInfo;
-using TordaVan.EffectControls;
+using ElmeZa.UI.Driver;
+using ElmeZa.UI.Driver.DeviceInfo;
+using ElmeZa.UI.EffectControls;
 
-namespace TordaVan.ControlWindow.Content
+namespace ElmeZa.UI.ControlWindow.Content
 {
     /// <summary>
     /// EffectControl.xaml 的互動邏輯
