@@ -1,8 +1,9 @@
 /*
  * The named-pipe server the head-tracking companion writes to. Start opens the pipe of one device
- * and serves its clients on thread-pool threads: each line a client writes is raised as
- * MessageReceived on that client's thread. Stop only cancels the waits and reads; it never waits
- * for a handler, which may itself be waiting for the UI thread that calls Stop.
+ * and serves one client at a time on a thread-pool thread: each line the client writes is raised as
+ * MessageReceived on that thread, and when the client goes the server waits for the next one. Stop
+ * only cancels the wait or the read; it never waits for a handler, which may itself be waiting for
+ * the UI thread that calls Stop.
  */
 using System;
 using System.IO;
@@ -48,47 +49,33 @@ namespace ElmeZa.UI.EffectControls.HeadTracking
         }
 
         /// <summary>
-        /// Ends when the token is cancelled. The next instance waits while a client is read, so a
-        /// client that comes meanwhile always finds the pipe.
+        /// Ends when the token is cancelled. One pipe instance serves the clients in turn: after
+        /// a client goes it is disconnected and waits for the next, so a client never finds the
+        /// pipe missing. Any number of instances, so a restart does not clash with one still
+        /// closing. A handler that throws ends it.
         /// </summary>
         private async Task Serve(string pipeName, CancellationToken token)
         {
-            while (!token.IsCancellationRequested)
+            using (NamedPipeServerStream pipe = new NamedPipeServerStream(pipeName, PipeDirection.In,
+                NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous))
             {
-                NamedPipeServerStream pipe = new NamedPipeServerStream(pipeName, PipeDirection.In,
-                    NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
-                try
+                while (!token.IsCancellationRequested)
                 {
                     await pipe.WaitForConnectionAsync(token);
-                }
-                catch (OperationCanceledException)
-                {
-                    pipe.Dispose();
-                    return;
-                }
-                _ = Read(pipe, token);
-            }
-        }
-
-        /// <summary>
-        /// A handler that throws ends the reading of this client.
-        /// </summary>
-        private async Task Read(NamedPipeServerStream pipe, CancellationToken token)
-        {
-            using (pipe)
-            using (StreamReader reader = new StreamReader(pipe))
-            {
-                try
-                {
-                    string line;
-                    while ((line = await reader.ReadLineAsync(token)) != null)
+                    try
                     {
-                        MessageReceived?.Invoke(this, line);
+                        StreamReader reader = new StreamReader(pipe);
+                        string line;
+                        while ((line = await reader.ReadLineAsync(token)) != null)
+                        {
+                            MessageReceived?.Invoke(this, line);
+                        }
                     }
-                }
-                catch (Exception ex) when (ex is IOException || ex is OperationCanceledException)
-                {
-                    // The client broke off, or the server stopped.
+                    catch (IOException)
+                    {
+                        // The client broke off; the next one is awaited.
+                    }
+                    pipe.Disconnect();
                 }
             }
         }
