@@ -171,14 +171,6 @@ namespace ElmeZa.UI.ControlGraphicEffect
         {
             _lastLocation = VerticalOffset;
         }
-        public new void ScrollToHome()
-        {
-            // Removing the animation first keeps it from pulling the offset back after the jump to
-            // the top.
-            BeginAnimation(ScrollViewerBehavior.VerticalOffsetProperty, null);
-            _lastLocation = 0;
-            base.ScrollToHome();
-        }
         protected override void OnMouseWheel(MouseWheelEventArgs e)
         {
             double mouseWheelChange = e.Delta;

@@ -7,7 +7,8 @@ using ElmeZa.UI.Driver;
 namespace ElmeZa.UI.EffectControls
 {
     /// <summary>
-    /// AI noise reduction of a render endpoint.
+    /// AI noise reduction of a render endpoint; AINRCaptureControl shows it over a capture
+    /// endpoint's two properties.
     /// </summary>
     public partial class AINRPlaybackControl : UserControl, IUsrCtrlProperty
     {
@@ -20,14 +21,20 @@ namespace ElmeZa.UI.EffectControls
         private Guid _audEndptUID;
 
         // property for AI Noise Reduction UI
-        private const string propertyName_AINR_Enable = "AI_Playback_NR_Enable";
-        private const string propertyName_AINR_Level = "AI_Playback_NR_Level";
+        private readonly string propertyName_AINR_Enable;
+        private readonly string propertyName_AINR_Level;
         private const int defaultAINRLevel = 0;
 
-        public AINRPlaybackControl(Guid audioEndpointUID)
+        public AINRPlaybackControl(Guid audioEndpointUID) : this(audioEndpointUID, "AI_Playback_NR_Enable", "AI_Playback_NR_Level")
+        {
+        }
+
+        internal AINRPlaybackControl(Guid audioEndpointUID, string enableName, string levelName)
         {
             InitializeComponent();
             _audEndptUID = audioEndpointUID;
+            propertyName_AINR_Enable = enableName;
+            propertyName_AINR_Level = levelName;
             InitPropertyNames();
         }
 
