@@ -56,10 +56,12 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
                     Grid_Content.Visibility = System.Windows.Visibility.Collapsed;
                 }
             }));
+            resetTimerMonitorBattery(isShow);
         }
 
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
+            resetTimerMonitorBattery(false);
         }
 
         /// <summary>

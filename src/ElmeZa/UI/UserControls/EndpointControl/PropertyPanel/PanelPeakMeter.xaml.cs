@@ -43,6 +43,7 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
         {
             // Polls every 100 ms while the control is loaded; the first tick fires at once.
             resetTimerMonitorPeakMeter( true, 100 );
+            StartRecording();
         }
 
 
@@ -50,6 +51,7 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
         {
             // Stops polling and drops both meters to zero when the control leaves the tree.
             resetTimerMonitorPeakMeter(false, 100);
+            StopRecording();
         }
         
         /// <summary>
@@ -80,11 +82,12 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
         }
 
         /// <summary>
-        /// Skipped while the panel is not Visible, which avoids SDK calls for a hidden meter.
+        /// Skipped while the panel is not Visible, which avoids SDK calls for a hidden meter. It
+        /// runs on the timer's thread, so Visibility is read through the dispatcher.
         /// </summary>
         private void RefreshPeakMeter()
         {
-            if (this.Visibility == Visibility.Visible)
+            if (this.Dispatcher.Invoke(() => this.Visibility) == Visibility.Visible)
             {
                 if ( _isMono )
                 {
