@@ -355,7 +355,7 @@ namespace ElmeZa.UI.EffectControls.HeadTracking
         private void Btn_Guide_Click(object sender, RoutedEventArgs e)
         {
             // At most one guide at a time; the Closed handler clears the field so the guide can be
-            // opened again.
+            // opened again, and hides the overlay however the guide was closed.
             if (guideWindow == null)
             {
                 guideWindow = new GuideWindow(htGuide, AudioEndpointUID);
@@ -375,6 +375,7 @@ namespace ElmeZa.UI.EffectControls.HeadTracking
                 guideWindow.Closed += (object s, EventArgs ev) =>
                 {
                     guideWindow = null;
+                    htGuide.Visibility = Visibility.Hidden;
                 };
 
                 guideWindow.Show();
