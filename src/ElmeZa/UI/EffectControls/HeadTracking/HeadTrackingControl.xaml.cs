@@ -362,10 +362,11 @@ namespace ElmeZa.UI.EffectControls.HeadTracking
                 foreach (Window window in Application.Current.Windows)
                 {
                     // Docks the guide 10 px to the right of the first SubWindow found, owned by
-                    // it. Without one, placement is left to the default.
+                    // it. Without one, placement is left to the default. A SubWindow's Width is NaN
+                    // when its content sets none, so the shown width is used.
                     if (window.GetType() == typeof(SubWindow))
                     {
-                        guideWindow.Left = window.Left + window.Width + 10;
+                        guideWindow.Left = window.Left + window.ActualWidth + 10;
                         guideWindow.Top = window.Top + 30;
                         guideWindow.Owner = window;
                         break;
