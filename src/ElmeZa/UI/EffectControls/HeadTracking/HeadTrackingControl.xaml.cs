@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
@@ -74,10 +75,11 @@ namespace ElmeZa.UI.EffectControls.HeadTracking
                     }
                     try
                     {
-                        // Fractions are truncated toward zero, so -12.7 becomes -12.
-                        int yaw = (int)double.Parse(parseString[2]);
-                        int pitch = (int)double.Parse(parseString[3]); 
-                        int roll = (int)double.Parse(parseString[4]); 
+                        // Fractions are truncated toward zero, so -12.7 becomes -12. The point is
+                        // the decimal separator whatever the system's number format.
+                        int yaw = (int)double.Parse(parseString[2], CultureInfo.InvariantCulture);
+                        int pitch = (int)double.Parse(parseString[3], CultureInfo.InvariantCulture); 
+                        int roll = (int)double.Parse(parseString[4], CultureInfo.InvariantCulture); 
                         SetHeadTrackingangleProperties(yaw, pitch, roll);
                     }
                     catch (Exception)
