@@ -28,6 +28,12 @@ namespace ElmeZa.UI.EffectControls.HeadTracking
             return _instance;
         }
 
+        /// <summary>
+        /// The WindowsFormsHost takes this size, since the effect list leaves the page's height to
+        /// its content; a plain Control's default is 0 x 0.
+        /// </summary>
+        protected override Size DefaultSize => new Size(280, 280);
+
         private ThreeDViewer()
         {
             DoubleBuffered = true;
