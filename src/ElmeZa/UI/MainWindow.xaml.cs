@@ -64,18 +64,19 @@ namespace ElmeZa.UI
 
             DriverInstance.getInstance();
 
-            // A failed initialization calls Close but does not return, so the constructor still
-            // runs the remaining steps; Window_Closing then deinitializes both SDKs and shuts the
-            // application down.
+            // A failed initialization calls Close and returns: Window_Closing then deinitializes
+            // both SDKs and shuts the application down, and the closed window is never shown.
             if (!XearSDK.Initialize(out _))
             {
                 MessageBox.Show("SDK Initial fail!", "Error", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
                 Close();
+                return;
             }
             if (!DriverInstance.getInstance().HIDSDKInit())
             {
                 MessageBox.Show("HIDSDK Initial fail!", "Error", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
                 Close();
+                return;
             }
 
             // Wake-up requests from a second launch are routed here; WakeUpBySingleInstance only
