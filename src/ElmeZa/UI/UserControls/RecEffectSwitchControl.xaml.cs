@@ -31,6 +31,7 @@ namespace ElmeZa.UI.UserControls
         private void RecEffectSwitchControl_Loaded(object sender, RoutedEventArgs e)
         {
             this.recordingEffectHandler = new RecordingEffectHandler(this.AudioEndpointUID);
+            RefeshLang();
             RefreshEffect();
         }
 
