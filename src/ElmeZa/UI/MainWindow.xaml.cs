@@ -1371,7 +1371,8 @@ namespace ElmeZa.UI
         /// </summary>
         public void OnEndpointConsoleOrderdChanged(EndpointConsole epConsole, double movedPixel)
         {
-            if (tempConsoleList.Contains(epConsole))
+            // A console shown alone has no neighbour to swap with.
+            if (tempConsoleList.Count > 1 && tempConsoleList.Contains(epConsole))
             {
                 var currentConsole = tempConsoleList.Find(x => x == epConsole);
                 var currentIndex = tempConsoleList.FindIndex(x => x == epConsole);

@@ -443,6 +443,8 @@ namespace ElmeZa.UI.UserControls.EndpointControl
             MW.OnEndpointConsoleMoved();
             // Set last so a move event cannot act before startPosition and leftBorder are ready.
             isMouseDown = true;
+            // Handled, so the main window does not take the press for a window drag.
+            e.Handled = true;
         }
 
         private void Grid_DragArea_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
