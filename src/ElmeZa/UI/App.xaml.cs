@@ -32,6 +32,7 @@ namespace ElmeZa.UI
             if (!isFirstInstance)
             {
                 wakeUpEvent.Set();
+                StartupUri = null;
                 Shutdown();
                 return;
             }
