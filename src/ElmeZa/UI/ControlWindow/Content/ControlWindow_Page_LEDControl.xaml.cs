@@ -248,8 +248,10 @@ namespace ElmeZa.UI.ControlWindow.Content
             else
                 ColorR = ColorG = ColorB = 0;
 
-            Mode = (LEDMode)mode;
+            // Speed first: setting Mode runs the combo's SelectionChanged, which saves the mode
+            // with the current speed.
             Speed = speed;
+            Mode = (LEDMode)mode;
 
             UpdateControlStatus();
         }
@@ -351,6 +353,7 @@ namespace ElmeZa.UI.ControlWindow.Content
             var index = ComboBox_LEDMode.SelectedIndex;
             // The selected index is used directly as the LEDMode value.
             Mode = (LEDMode)index;
+            DriverInstance.getInstance().SaveLED(CmLedObj, (int)Mode, Speed);
 
             if (Mode == LEDMode.Static)
             {
