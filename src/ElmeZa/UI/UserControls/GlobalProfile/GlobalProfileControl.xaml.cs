@@ -30,8 +30,9 @@ namespace ElmeZa.UI.UserControls.GlobalProfile
         {
             Dispatcher.BeginInvoke(new Action(() =>
             {
-                // The name is read when the queued action runs, not when Refresh is called.
-                Label_ProfileName.Content = DriverInstance.getInstance().CurrentProfileName;
+                // The name is read when the queued action runs, not when Refresh is called. A live
+                // value that differs from the profile shows "Current" until a profile is applied.
+                Label_ProfileName.Content = DriverInstance.getInstance().isProfileChanged ? "Current" : DriverInstance.getInstance().CurrentProfileName;
             }));
 
         }
