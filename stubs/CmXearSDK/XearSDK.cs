@@ -5,6 +5,13 @@
  * per endpoint. SetProperty raises the SDK's events through the callback given to
  * SetEventSettings, with the same native payloads ToCSWrappedArray unwraps; on Windows a change
  * of the foreground application raises CCT_Foreground. Licence activation always refuses.
+ *
+ * While a callback is set, the device file is read again whenever it changes: editing it while
+ * the program runs plugs and unplugs devices and starts and stops sessions. An endpoint taken out
+ * of the file raises CCT_DeviceState with CDS_NotPresent, a new one CDS_Active; an endpoint still
+ * listed keeps the values set in memory, but takes the file's SessionInstanceID and
+ * SessionProcessDescription and raises CCT_AudioSession when they differ. A file that does not
+ * parse changes nothing.
  */
 using System;
 using System.Collections.Generic;
@@ -108,6 +115,10 @@ namespace Zalrerel
         private static EventSettings eventSettings;
         private static Timer foregroundTimer;
         private static string foregroundPath;
+        private static string deviceFile;
+        private static DateTime deviceFileTime;
+        private static Timer deviceFileTimer;
+        private static readonly string[] sessionProperties = { "SessionInstanceID", "SessionProcessDescription" };
 
         [DllImport("user32.dll")]
         private static extern IntPtr GetForegroundWindow();
@@ -123,18 +134,8 @@ namespace Zalrerel
                 file = Path.Combine(Path.GetDirectoryName(typeof(XearSDK).Assembly.Location), "Devices.json");
             }
 
-            var list = new OrderedDictionary<Guid, JsonObject>();
-            try
-            {
-                if (File.Exists(file))
-                {
-                    foreach (JsonNode ep in JsonNode.Parse(File.ReadAllText(file))["Endpoints"].AsArray())
-                    {
-                        list[Guid.Parse((string)ep["AudioEndpointUID"])] = ep.AsObject();
-                    }
-                }
-            }
-            catch (Exception)
+            DateTime time = File.GetLastWriteTimeUtc(file);
+            if (!ReadDeviceFile(file, out OrderedDictionary<Guid, JsonObject> list))
             {
                 err = CmErr.CE_InvalidParameter;
                 return false;
@@ -143,6 +144,8 @@ namespace Zalrerel
             lock (sync)
             {
                 endpoints = list;
+                deviceFile = file;
+                deviceFileTime = time;
             }
             err = CmErr.CE_OK;
             return true;
@@ -156,9 +159,34 @@ namespace Zalrerel
                 eventSettings = default(EventSettings);
                 foregroundTimer?.Dispose();
                 foregroundTimer = null;
+                deviceFileTimer?.Dispose();
+                deviceFileTimer = null;
             }
             err = CmErr.CE_OK;
             return true;
+        }
+
+        /// <summary>
+        /// A missing file lists no endpoints.
+        /// </summary>
+        private static bool ReadDeviceFile(string file, out OrderedDictionary<Guid, JsonObject> list)
+        {
+            list = new OrderedDictionary<Guid, JsonObject>();
+            try
+            {
+                if (File.Exists(file))
+                {
+                    foreach (JsonNode ep in JsonNode.Parse(File.ReadAllText(file))["Endpoints"].AsArray())
+                    {
+                        list[Guid.Parse((string)ep["AudioEndpointUID"])] = ep.AsObject();
+                    }
+                }
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         public static bool SetEventSettings(EventSettings settings, out CmErr err)
@@ -168,6 +196,8 @@ namespace Zalrerel
                 eventSettings = settings;
                 foregroundTimer?.Dispose();
                 foregroundTimer = settings.Callback != null && OperatingSystem.IsWindows() ? new Timer(WatchForeground, null, 0, 500) : null;
+                deviceFileTimer?.Dispose();
+                deviceFileTimer = settings.Callback != null && endpoints != null ? new Timer(WatchDeviceFile, null, 500, 500) : null;
             }
             err = CmErr.CE_OK;
             return true;
@@ -193,6 +223,57 @@ namespace Zalrerel
             {
                 foregroundPath = path;
                 Raise(CmCallbackType.CCT_Foreground, Guid.Empty, CmDataType.CDT_ProcessInfo, new[] { path });
+            }
+        }
+
+        /// <summary>
+        /// Reads the device file again when its write time changes, and raises the device state of
+        /// each endpoint added or removed and the sessions of each endpoint whose sessions changed.
+        /// </summary>
+        private static void WatchDeviceFile(object state)
+        {
+            var states = new List<(Guid, CmDeviceState)>();
+            var sessions = new List<Guid>();
+            lock (sync)
+            {
+                if (endpoints == null) return;
+                DateTime time = File.GetLastWriteTimeUtc(deviceFile);
+                if (time == deviceFileTime) return;
+                deviceFileTime = time;
+                if (!ReadDeviceFile(deviceFile, out OrderedDictionary<Guid, JsonObject> list)) return;
+
+                foreach (Guid removed in endpoints.Keys.Where(uid => !list.ContainsKey(uid)))
+                {
+                    states.Add((removed, CmDeviceState.CDS_NotPresent));
+                }
+                foreach (KeyValuePair<Guid, JsonObject> ep in list.ToList())
+                {
+                    if (!endpoints.TryGetValue(ep.Key, out JsonObject kept))
+                    {
+                        states.Add((ep.Key, CmDeviceState.CDS_Active));
+                        continue;
+                    }
+                    bool sessionsChanged = false;
+                    foreach (string name in sessionProperties.Where(name => !JsonNode.DeepEquals(kept[name], ep.Value[name])))
+                    {
+                        kept.Remove(name);
+                        if (ep.Value[name] != null) kept[name] = ep.Value[name].DeepClone();
+                        sessionsChanged = true;
+                    }
+                    if (sessionsChanged) sessions.Add(ep.Key);
+                    list[ep.Key] = kept;
+                }
+                endpoints = list;
+            }
+
+            // Raised after the lock is released, as in Write.
+            foreach ((Guid uid, CmDeviceState deviceState) in states)
+            {
+                Raise(uid, deviceState);
+            }
+            foreach (Guid uid in sessions)
+            {
+                Raise(CmCallbackType.CCT_AudioSession, uid, CmDataType.CDT_String, new string[0]);
             }
         }
 
@@ -454,25 +535,45 @@ namespace Zalrerel
         /// </summary>
         private static void Raise(CmCallbackType cbType, Guid audEndptUID, CmDataType datType, string[] data)
         {
-            EventSettings settings;
-            lock (sync)
-            {
-                settings = eventSettings;
-            }
-            if (settings.Callback == null) return;
-
             IntPtr[] strings = data.Select(Marshal.StringToHGlobalUni).ToArray();
             IntPtr array = Marshal.AllocHGlobal(IntPtr.Size * Math.Max(1, strings.Length));
             try
             {
                 Marshal.Copy(strings, 0, array, strings.Length);
-                settings.Callback(cbType, audEndptUID, datType, strings.Length, array, settings.UserData);
+                Raise(cbType, audEndptUID, datType, strings.Length, array);
             }
             finally
             {
                 foreach (IntPtr s in strings) Marshal.FreeHGlobal(s);
                 Marshal.FreeHGlobal(array);
             }
+        }
+
+        /// <summary>
+        /// The device state goes over as one native Int32.
+        /// </summary>
+        private static void Raise(Guid audEndptUID, CmDeviceState deviceState)
+        {
+            IntPtr array = Marshal.AllocHGlobal(sizeof(int));
+            try
+            {
+                Marshal.WriteInt32(array, (int)deviceState);
+                Raise(CmCallbackType.CCT_DeviceState, audEndptUID, CmDataType.CDT_Int32, 1, array);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(array);
+            }
+        }
+
+        private static void Raise(CmCallbackType cbType, Guid audEndptUID, CmDataType datType, int arrLen, IntPtr array)
+        {
+            EventSettings settings;
+            lock (sync)
+            {
+                settings = eventSettings;
+            }
+            settings.Callback?.Invoke(cbType, audEndptUID, datType, arrLen, array, settings.UserData);
         }
     }
 }
