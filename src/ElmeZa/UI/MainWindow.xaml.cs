@@ -240,7 +240,11 @@ namespace ElmeZa.UI
             {
                 _lastStateDict = new Dictionary<IntPtr, ButtonState>();
             }
-            _lastStateDict.Clear();
+            // HID reports read and write the states under this lock on the HID SDK's threads.
+            lock (_lastStateDict)
+            {
+                _lastStateDict.Clear();
+            }
 
             // The window handle is passed as user data; HIDeventCallback ignores any call whose
             // user data is zero.
@@ -795,18 +799,22 @@ namespace ElmeZa.UI
         /// </summary>
         private void ProfileChangedDebouncer(Guid audEndptUID, string propertyName)
         {
-            if (profileChangedDebouncer == null)
+            // The timer thread reads and clears the queue under the same lock.
+            lock (propertyChangedList)
             {
-                profileChangedDebouncer = new System.Timers.Timer(500);
-                profileChangedDebouncer.Elapsed += (s, e) =>
+                if (profileChangedDebouncer == null)
                 {
-                    CheckProfileProperty();
-                };
-                profileChangedDebouncer.AutoReset = false;
+                    profileChangedDebouncer = new System.Timers.Timer(500);
+                    profileChangedDebouncer.Elapsed += (s, e) =>
+                    {
+                        CheckProfileProperty();
+                    };
+                    profileChangedDebouncer.AutoReset = false;
+                }
+                propertyChangedList.Add((audEndptUID, propertyName));
+                profileChangedDebouncer.Stop();
+                profileChangedDebouncer.Start();
             }
-            propertyChangedList.Add((audEndptUID, propertyName));
-            profileChangedDebouncer.Stop();
-            profileChangedDebouncer.Start();
         }
 
         private List<(Guid audEndptUID, string propertyName)> propertyChangedList = new List<(Guid audEndptUID, string propertyName)>();
@@ -820,21 +828,24 @@ namespace ElmeZa.UI
         {
             Helpers.LogHelper.Trace();
 
-            profileChangedDebouncer?.Stop();
-            profileChangedDebouncer = null;
-
-            Helpers.LogHelper.Debug($"propertyChangedList Count: {propertyChangedList.Count}");
-            foreach (var pair in propertyChangedList)
+            lock (propertyChangedList)
             {
-                Helpers.LogHelper.Debug("Check Property Name: " + pair.propertyName);
-                if (DriverInstance.getInstance().CheckProfileChanged(pair.audEndptUID, pair.propertyName))
+                profileChangedDebouncer?.Stop();
+                profileChangedDebouncer = null;
+
+                Helpers.LogHelper.Debug($"propertyChangedList Count: {propertyChangedList.Count}");
+                foreach (var pair in propertyChangedList)
                 {
-                    RefreshProfileButton();
-                    propertyChangedList.Clear();
-                    break;
+                    Helpers.LogHelper.Debug("Check Property Name: " + pair.propertyName);
+                    if (DriverInstance.getInstance().CheckProfileChanged(pair.audEndptUID, pair.propertyName))
+                    {
+                        RefreshProfileButton();
+                        propertyChangedList.Clear();
+                        break;
+                    }
                 }
+                propertyChangedList.Clear();
             }
-            propertyChangedList.Clear();
         }
 
         /// <summary>
@@ -933,90 +944,94 @@ namespace ElmeZa.UI
                     var list = DriverInstance.getInstance().FindJacksByHID(hidEndpointObj);
                     if (list != null)
                     {
-                        foreach (var jack in list)
+                        // InitHIDDevice clears the button states on the UI thread under the same lock.
+                        lock (_lastStateDict)
                         {
-                            if (jack.licenseCategoryList.Contains(Zalrerel.XearSDK.CmLicenseCategory.CLC_SpeakerShifter))
+                            foreach (var jack in list)
                             {
-                                if (jack.string50.Contains("CMA130"))
+                                if (jack.licenseCategoryList.Contains(Zalrerel.XearSDK.CmLicenseCategory.CLC_SpeakerShifter))
                                 {
-                                    byte VSS_State = dat[2];
-                                    ButtonState currentState;
+                                    if (jack.string50.Contains("CMA130"))
+                                    {
+                                        byte VSS_State = dat[2];
+                                        ButtonState currentState;
 
-                                    // The two model families use different bits of byte 2: 0x04
-                                    // for one and 0x01 for the other. The ButtonState.None branch
-                                    // cannot be reached since the masked bit is either set or
-                                    // clear.
-                                    if ((VSS_State & 0x04) == 0x04)
-                                    {
-                                        currentState = ButtonState.Pressed;
-                                    }
-                                    else if ((VSS_State & 0x04) == 0x00)
-                                    {
-                                        currentState = ButtonState.Released;
-                                    }
-                                    else
-                                    {
-                                        currentState = ButtonState.None;
-                                    }
-
-                                    if (!_lastStateDict.ContainsKey(hidEndpointObj))
-                                    {
-                                        _lastStateDict.Add(hidEndpointObj, ButtonState.None);
-                                    }
-
-                                    // Acts only on a transition into Pressed from Released or
-                                    // None; repeated Pressed reports while held are ignored until
-                                    // a Released report arrives.
-                                    if (_lastStateDict[hidEndpointObj] != ButtonState.Released && _lastStateDict[hidEndpointObj] != ButtonState.None)
-                                    {
-                                        // Nothing to do.
-                                    }
-                                    else
-                                    {
-                                        if (currentState == ButtonState.Pressed)
+                                        // The two model families use different bits of byte 2: 0x04
+                                        // for one and 0x01 for the other. The ButtonState.None branch
+                                        // cannot be reached since the masked bit is either set or
+                                        // clear.
+                                        if ((VSS_State & 0x04) == 0x04)
                                         {
-                                            Helpers.LogHelper.Debug("Button pressed, Triggered 7.1 VSS");
-                                            DriverInstance.getInstance().OnHID_PropertyChanged(hidEndpointObj);
+                                            currentState = ButtonState.Pressed;
                                         }
-                                    }
-                                    _lastStateDict[hidEndpointObj] = currentState;
-                                }
-                                else if (jack.string50.Contains("CMA181") || jack.string50.Contains("CMA203"))
-                                {
-                                    byte VSS_State = dat[2];
-                                    ButtonState currentState;
-
-                                    if ((VSS_State & 0x01) == 0x01)
-                                    {
-                                        currentState = ButtonState.Pressed;
-                                    }
-                                    else if ((VSS_State & 0x01) == 0x00)
-                                    {
-                                        currentState = ButtonState.Released;
-                                    }
-                                    else
-                                    {
-                                        currentState = ButtonState.None;
-                                    }
-
-                                    if (!_lastStateDict.ContainsKey(hidEndpointObj))
-                                    {
-                                        _lastStateDict.Add(hidEndpointObj, ButtonState.None);
-                                    }
-
-                                    if (_lastStateDict[hidEndpointObj] != ButtonState.Released && _lastStateDict[hidEndpointObj] != ButtonState.None)
-                                    {
-                                        // Nothing to do.
-                                    }
-                                    else
-                                    {
-                                        if (currentState == ButtonState.Pressed)
+                                        else if ((VSS_State & 0x04) == 0x00)
                                         {
-                                            Helpers.LogHelper.Debug("Button pressed, Triggered 7.1 VSS");
-                                            DriverInstance.getInstance().OnHID_PropertyChanged(hidEndpointObj);
+                                            currentState = ButtonState.Released;
                                         }
+                                        else
+                                        {
+                                            currentState = ButtonState.None;
+                                        }
+
+                                        if (!_lastStateDict.ContainsKey(hidEndpointObj))
+                                        {
+                                            _lastStateDict.Add(hidEndpointObj, ButtonState.None);
+                                        }
+
+                                        // Acts only on a transition into Pressed from Released or
+                                        // None; repeated Pressed reports while held are ignored until
+                                        // a Released report arrives.
+                                        if (_lastStateDict[hidEndpointObj] != ButtonState.Released && _lastStateDict[hidEndpointObj] != ButtonState.None)
+                                        {
+                                            // Nothing to do.
+                                        }
+                                        else
+                                        {
+                                            if (currentState == ButtonState.Pressed)
+                                            {
+                                                Helpers.LogHelper.Debug("Button pressed, Triggered 7.1 VSS");
+                                                DriverInstance.getInstance().OnHID_PropertyChanged(hidEndpointObj);
+                                            }
+                                        }
+                                        _lastStateDict[hidEndpointObj] = currentState;
                                     }
-                                    _lastStateDict[hidEndpointObj] = currentState;
+                                    else if (jack.string50.Contains("CMA181") || jack.string50.Contains("CMA203"))
+                                    {
+                                        byte VSS_State = dat[2];
+                                        ButtonState currentState;
+
+                                        if ((VSS_State & 0x01) == 0x01)
+                                        {
+                                            currentState = ButtonState.Pressed;
+                                        }
+                                        else if ((VSS_State & 0x01) == 0x00)
+                                        {
+                                            currentState = ButtonState.Released;
+                                        }
+                                        else
+                                        {
+                                            currentState = ButtonState.None;
+                                        }
+
+                                        if (!_lastStateDict.ContainsKey(hidEndpointObj))
+                                        {
+                                            _lastStateDict.Add(hidEndpointObj, ButtonState.None);
+                                        }
+
+                                        if (_lastStateDict[hidEndpointObj] != ButtonState.Released && _lastStateDict[hidEndpointObj] != ButtonState.None)
+                                        {
+                                            // Nothing to do.
+                                        }
+                                        else
+                                        {
+                                            if (currentState == ButtonState.Pressed)
+                                            {
+                                                Helpers.LogHelper.Debug("Button pressed, Triggered 7.1 VSS");
+                                                DriverInstance.getInstance().OnHID_PropertyChanged(hidEndpointObj);
+                                            }
+                                        }
+                                        _lastStateDict[hidEndpointObj] = currentState;
+                                    }
                                 }
                             }
                         }

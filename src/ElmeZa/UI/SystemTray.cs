@@ -3,8 +3,8 @@
  * application's resources. The constructor builds the icon and wires three handlers. The context
  * menu is filled on its first opening and relabelled on every later opening. Menu clicks and
  * double-clicks only raise ResumeWindowRequested or CloseWindowRequested, so subscribers decide
- * what happens to the window. Dispose hides and releases the icon, then clears the field so a
- * second call does nothing.
+ * what happens to the window. Dispose hides and releases the icon and its menu, then clears the
+ * field so a second call does nothing.
  */
 using System;
 using System.ComponentModel;
@@ -91,6 +91,7 @@ namespace ElmeZa.UI
             {
                 //Remove the app icon from the tray area
                 this._notifyIcon.Visible = false;
+                _notifyIcon.ContextMenuStrip.Dispose();
                 _notifyIcon.Dispose();
                 _notifyIcon = null;
             }

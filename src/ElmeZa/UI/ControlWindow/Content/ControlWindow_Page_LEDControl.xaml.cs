@@ -8,6 +8,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
 using ElmeZa.UI.Driver;
+using ElmeZa.UI.Helpers;
 using DeviceInfo = ElmeZa.UI.Driver.DeviceInfo;
 using WindowConstantDefinition;
 
@@ -110,7 +111,9 @@ namespace ElmeZa.UI.ControlWindow.Content
             {
                 _dataQueuing = true;
                 _bllTaskRunning = false;
-                _bllTask?.Wait();
+                // Waits for the loop's last send; a driver error that ended the loop is logged here.
+                try { _bllTask?.Wait(); }
+                catch (AggregateException ex) { LogHelper.Warning(ex.InnerException?.Message); }
                 _bllTask = null;
             }
         }
@@ -125,7 +128,7 @@ namespace ElmeZa.UI.ControlWindow.Content
             lock (_bllTaskLock)
             {
                 _bllTaskRunning = true;
-                _bllTask ??= Task.Run(new Action(async () => {
+                _bllTask ??= Task.Run(async () => {
                     // Keeps looping while data is still queued even after _bllTaskRunning is
                     // cleared. Unloaded sets _dataQueuing to true first, so the last state is
                     // still sent once before the loop exits.
@@ -138,25 +141,23 @@ namespace ElmeZa.UI.ControlWindow.Content
                         }
 
                         IntPtr cmLedObj = IntPtr.Zero; bool ledEnabled = false; byte r = 0, g = 0, b = 0; int mode = 0, speed = 0; int delay = 0; 
-                        // Takes the snapshot on the UI thread under the exchange lock.
+                        // Takes the snapshot under the exchange lock on this thread, not the UI
+                        // thread, which Unloaded holds while it waits for this loop.
                         // _dataQueuing is cleared in the same lock, so a change made after this
                         // point queues another pass instead of being lost.
-                        await Dispatcher.InvokeAsync(() =>
+                        lock (_dataExchangeLock)
                         {
-                            lock (_dataExchangeLock)
-                            {
-                                _dataQueuing = false;
-                                cmLedObj = CmLedObj;
-                                ledEnabled = IsLedEnabled;
-                                // A disabled LED is sent as black, whatever colour is stored.
-                                r = ledEnabled ? ColorR : (byte)0;
-                                g = ledEnabled ? ColorG : (byte)0;
-                                b = ledEnabled ? ColorB : (byte)0;
-                                mode = (int)Mode;
-                                speed = Speed;
-                                delay = _cmdDelay;
-                            }
-                        });
+                            _dataQueuing = false;
+                            cmLedObj = CmLedObj;
+                            ledEnabled = IsLedEnabled;
+                            // A disabled LED is sent as black, whatever colour is stored.
+                            r = ledEnabled ? ColorR : (byte)0;
+                            g = ledEnabled ? ColorG : (byte)0;
+                            b = ledEnabled ? ColorB : (byte)0;
+                            mode = (int)Mode;
+                            speed = Speed;
+                            delay = _cmdDelay;
+                        }
                         //Send the LED command twice when a command delay is set
                         for (int i = 0; i < 2; ++i)
                         {
@@ -211,7 +212,7 @@ namespace ElmeZa.UI.ControlWindow.Content
                             await Task.Delay(200);
                         }
                     }
-                }));
+                });
             }
         }
 

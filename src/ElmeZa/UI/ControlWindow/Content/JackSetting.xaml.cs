@@ -126,6 +126,8 @@ namespace ElmeZa.UI.ControlWindow.Content
         private void Combo_Format_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             Console.WriteLine("Combo_Format_SelectionChanged");
+            // Clearing the items on a reload raises this with nothing selected.
+            if (Combo_Format.SelectedItem == null) return;
             AudioFormat currentFormat;
             CmErr err;
             if (GetProperty(AudioEndpointUID, propertyName_DefaultFormat, out currentFormat, out err))
@@ -218,12 +220,16 @@ namespace ElmeZa.UI.ControlWindow.Content
 
         private void SetFormat(string SelDeviceFormat)
         {
+            // The endpoint keeps its current channel count when that count supports the chosen
+            // depth and rate.
+            GetProperty(AudioEndpointUID, propertyName_DefaultFormat, out AudioFormat currentFormat, out CmErr currentErr);
+            bool keepChannels = FormatTuples.Exists(t => t.Item2 == currentFormat.Channels && t.Item1.Contains(SelDeviceFormat));
             foreach (var t in FormatTuples)
             {
-                // Contains matches the first tuple whose key includes the display text; since
-                // channels are iterated from 1 upward, the lowest supported channel count for that
-                // depth and rate is used.
-                if (t.Item1.Contains(SelDeviceFormat))
+                // Contains matches the first tuple whose key includes the display text; without
+                // the current channel count, channels are iterated from 1 upward, so the lowest
+                // supported channel count for that depth and rate is used.
+                if (t.Item1.Contains(SelDeviceFormat) && (!keepChannels || t.Item2 == currentFormat.Channels))
                 {
                     AudioFormat format = new AudioFormat()
                     {

@@ -132,10 +132,10 @@ namespace ElmeZa.UI.ControlWindow.Content.AutoSwitch
             {
                 template.bindingProfileName = "Default";
             }
-            // The icon file is named after the executable, so C:\Games\Foo.exe becomes Foo.png. It
-            // must be set before the save call below, which writes the preview image under that
-            // name.
-            template.icon = Path.GetFileName(Path.ChangeExtension(appPath, "png"));
+            // The icon file is named after the executable's full path, so C:\Games\Foo.exe becomes
+            // C__Games_Foo.png and two Foo.exe in different folders keep their own icons. It must
+            // be set before the save call below, which writes the preview image under that name.
+            template.icon = string.Join("_", Path.ChangeExtension(appPath, "png").Split(Path.GetInvalidFileNameChars()));
             DriverInstance.getInstance().SaveAutoSwitchIconAsPng(Image_AppIcon.Source, template.icon);//保存圖標
             // An existing entry is already reached through template, so only a new one is added
             // before the whole collection is written out.
@@ -278,14 +278,14 @@ namespace ElmeZa.UI.ControlWindow.Content.AutoSwitch
         }
         /// <summary>
         /// Scans every entry in the driver's collection, including the one being edited, and
-        /// compares the untrimmed widgetName using ordinal, case-sensitive Equals. It runs only
+        /// compares the trimmed widgetName ignoring case, as ValidateInputs does. It runs only
         /// after the blank check, so widgetName is not null here.
         /// </summary>
         private bool IsWidgetNameUnique()
         {
             foreach (ElmeZa.UI.Driver.Profiles.AutoSwitchTemplate template in DriverInstance.getInstance().AutoSwitchCollection)
             {
-                if (widgetName.Equals(template.widgetName))
+                if (string.Equals(widgetName.Trim(), template.widgetName?.Trim(), StringComparison.OrdinalIgnoreCase))
                 {
                     return false;
                 }
@@ -294,13 +294,13 @@ namespace ElmeZa.UI.ControlWindow.Content.AutoSwitch
             return true;
         }
         /// <summary>
-        /// Same scan as IsWidgetNameUnique, but over appPath.
+        /// Same scan as IsWidgetNameUnique, but over appPath; Windows paths ignore case.
         /// </summary>
         private bool IsAppUnique()
         {
             foreach (ElmeZa.UI.Driver.Profiles.AutoSwitchTemplate template in DriverInstance.getInstance().AutoSwitchCollection)
             {
-                if (appPath.Equals(template.appPath))
+                if (string.Equals(appPath.Trim(), template.appPath?.Trim(), StringComparison.OrdinalIgnoreCase))
                 {
                     return false;
                 }
