@@ -132,8 +132,8 @@ namespace ElmeZa.UI.EffectControls
             Zalrerel.XearSDK.CmErr rCmErr;
             if (!Zalrerel.XearSDK.GetProperty(_audEndptUID, propertyName_SpkAngle[_Index], out angle, out rCmErr))
             {
-                // Screen angle is device angle minus 90, so a default of -45 puts the icon at -135
-                // on screen.
+                // The defaults are front-zero angles (the device's minus 180), so the screen angle
+                // is the default minus 90: -45 puts the icon at -135, stored as 135.
                 Angle = DefaultSpkAngle[_Index] - 90;
             }else
             {

@@ -217,8 +217,8 @@ namespace ElmeZa.UI.EffectControls
                 {
                     mediaPlayer.Open(new Uri(testSoundPath));
 
-                    // This subscribes again on every play, so after n plays StopTestSound runs n
-                    // times when a sound ends.
+                    // Subscribed once: the handler from an earlier play is removed first.
+                    mediaPlayer.MediaEnded -= new EventHandler(this.StopTestSound);
                     mediaPlayer.MediaEnded += new EventHandler(this.StopTestSound);
 
 

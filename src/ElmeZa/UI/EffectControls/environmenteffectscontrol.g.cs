@@ -98,8 +98,8 @@ namespace ElmeZa.UI.EffectControls {
             if (button != null) {
                 int mode = System.Convert.ToInt32(button.Tag.ToString());
                 System.Console.WriteLine("Clicked ModeButton: {0}", mode);
-                Zalrerel.XearSDK.CmErr err;
-                Zalrerel.XearSDK.SetProperty(_audEndptUID, propertyName_EM_Mode, mode, out err);
+                // Through the cached mode, so the combo box follows and writes the same mode.
+                CurrentEnvMode = mode;
             }
         }
         

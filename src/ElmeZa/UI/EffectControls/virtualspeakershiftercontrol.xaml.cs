@@ -478,6 +478,7 @@ namespace ElmeZa.UI.EffectControls
             // The old timer is always stopped first, so at most one spin timer exists. Calling
             // with false only stops it.
             spinTimer?.Change(Timeout.Infinite, Timeout.Infinite);
+            spinTimer?.Dispose();
             spinTimer = null;
             if (monitor)
             {

@@ -222,8 +222,9 @@ namespace ElmeZa.UI.EffectControls.HeadTracking
 
         private void resetTimerCheck(bool monitor, int updateInterval = 1000)
         {
-            // Stops the old timer before the reference is dropped; the timer is not disposed here.
+            // Stops and releases the old timer before the reference is dropped.
             checkTimer?.Change(Timeout.Infinite, Timeout.Infinite);
+            checkTimer?.Dispose();
             checkTimer = null;
             if (monitor)
             {
@@ -237,6 +238,7 @@ namespace ElmeZa.UI.EffectControls.HeadTracking
         private void resetTimerRedraw(bool monitor, int updateInterval = 40)
         {
             redrawTimer?.Change(Timeout.Infinite, Timeout.Infinite);
+            redrawTimer?.Dispose();
             redrawTimer = null;
             if (monitor)
             {

@@ -15,7 +15,7 @@ namespace ElmeZa.UI.EffectControls.HeadTracking
         public void PlaySilentAudioToDevice(string endpointID)
         {
             // 列出所有可用的播放設備
-            MMDeviceEnumerator enumerator = new MMDeviceEnumerator();
+            using MMDeviceEnumerator enumerator = new MMDeviceEnumerator();
             var devices = enumerator.EnumerateAudioEndPoints(DataFlow.Render, DeviceState.Active);
 
             MMDevice selectedDevice = null;
@@ -27,6 +27,7 @@ namespace ElmeZa.UI.EffectControls.HeadTracking
                     selectedDevice = device;
                     break;
                 }
+                device.Dispose();
             }
 
             if (selectedDevice == null)
@@ -44,6 +45,8 @@ namespace ElmeZa.UI.EffectControls.HeadTracking
             _silentProvider.AddSamples(silentBuffer, 0, silentBuffer.Length);
 
             // 使用 WasapiOut 播放音頻
+            // A player from an earlier call is stopped and released first.
+            Dispose();
             _waveOut = new WasapiOut(selectedDevice, AudioClientShareMode.Shared, true, 100); // 100 毫秒的緩衝區
             _waveOut.Init(_silentProvider);
             _waveOut.Play();
