@@ -80,6 +80,11 @@ namespace ElmeZa.UI.UserControls
                 // step.
                 DriverInstance.getInstance().SetHIDStatus(AudioEndpointUID, propertyKeyName, (byte)intVal);
             }
+            else
+            {
+                // A write the driver refused shows the state it still holds.
+                RefreshEffect();
+            }
         }
 
         

@@ -239,14 +239,13 @@ namespace ElmeZa.UI.UserControls.EndpointControl
                 }
             }
 
-            // Gated on the 108 HID object being present, but the status is written to
-            // ZalreRelHIDObj.
+            // The speaker shifter's state goes to the 108 HID object, when the device has one.
             if (devInfo.ZalreRel108HIDObj != IntPtr.Zero)
             {
                 if (_devInfo.licenseCategoryList.Contains(CmLicenseCategory.CLC_SpeakerShifter))
                 {
                     GetProperty(_devInfo.audEndptUID, "Enable_SS_LFX", out int enableSS_LFX, out CmErr errCode);
-                    DriverInstance.getInstance().SetHIDStatus(devInfo.ZalreRelHIDObj, "Enable_SS_LFX", (byte)enableSS_LFX);
+                    DriverInstance.getInstance().SetHIDStatus(devInfo.ZalreRel108HIDObj, "Enable_SS_LFX", (byte)enableSS_LFX);
                 }
             }
         }

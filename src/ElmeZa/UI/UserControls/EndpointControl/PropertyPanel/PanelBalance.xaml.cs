@@ -107,8 +107,7 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
                         new int[] { i });
                     leftRightVol[i] = volumeOut[0];
                 }
-                // Equal volumes leave the ratio at 0 and neither branch below runs, so
-                // BalanceValue stays unchanged.
+                // Equal volumes leave the ratio at 0 and the balance goes back to centre.
                 double percentage = 0;
                 // The quieter side is divided by the louder, so the ratio stays between 0 and 1.
                 if (leftRightVol[0] < leftRightVol[1])
@@ -120,13 +119,13 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
                     percentage = leftRightVol[1] / leftRightVol[0];
                 }
 
-                //0.02 --> 0.0
-                //0.81 --> 0.8
-                double percentageTruncate = Math.Truncate(percentage * 10) / 10;
+                // Rounded to the nearest tenth, since the set ratios are tenth steps that float
+                // error can leave just below: 0.39999998 --> 0.4, 0.02 --> 0.0
+                double percentageTruncate = Math.Round(percentage * 10) / 10;
 
                 //1.0-0.8 =0.2 --> 2
                 //1.0-0.0 =1.0 --> 10
-                int balanceOffset = (int)((1.0 - percentageTruncate) * 10);
+                int balanceOffset = (int)Math.Round((1.0 - percentageTruncate) * 10);
                 LogHelper.Debug($"balanceOffset: {balanceOffset}");
                 // Left quieter means the balance moves right of 10, e.g. ratio 0.8 gives offset 2
                 // and value 12.
@@ -137,6 +136,10 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
                 else if (leftRightVol[0] > leftRightVol[1])
                 {
                     BalanceValue = 10 - balanceOffset;
+                }
+                else
+                {
+                    BalanceValue = 10;
                 }
             }
         }
@@ -219,8 +222,7 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
             // Channel -1 is passed to read the volume used as the base for all channels.
             int channelId = -1;
             Zalrerel.XearSDK.GetProperty(_endpointUID, "VolumeLevelScalar", out float[] volumeOut, out CmErr property_err, new int[] { channelId });
-            // The loop runs to _channelCount inclusive, one more than the channel count.
-            for (channelId = 0; channelId <= this._channelCount; channelId++)
+            for (channelId = 0; channelId < this._channelCount; channelId++)
             {
                 Zalrerel.XearSDK.SetProperty(
                     this._endpointUID,
@@ -246,7 +248,7 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
                     volumeOut[0] *= ratio;
                 }
                 channelId = 1;
-                while (channelId <= this._channelCount)
+                while (channelId < this._channelCount)
                 {
                     Zalrerel.XearSDK.SetProperty(
                         this._endpointUID,

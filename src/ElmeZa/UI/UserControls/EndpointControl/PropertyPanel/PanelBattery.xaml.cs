@@ -65,13 +65,14 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
         }
 
         /// <summary>
-        /// Stops and drops any existing timer before making a new one, so at most one is kept in
+        /// Stops and releases any existing timer before making a new one, so at most one is kept in
         /// this field; the first callback fires at once, then every updateInterval ms (default 10
         /// s).
         /// </summary>
         private void resetTimerMonitorBattery(bool monitor, int updateInterval = 10 * 1000)
         {
             batteryQueryTimer?.Change(Timeout.Infinite, Timeout.Infinite);
+            batteryQueryTimer?.Dispose();
             batteryQueryTimer = null;
 
             if (monitor)
@@ -102,8 +103,8 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
         }
 
         /// <summary>
-        /// May be called off the UI thread: icons are looked up here and applied through the
-        /// dispatcher.
+        /// Runs on the UI thread, which FindResource needs: EndpointConsole.RefreshPanelBattery
+        /// marshals every call.
         /// </summary>
         public void UpdateUI(int percentage, int chargingState)
         {

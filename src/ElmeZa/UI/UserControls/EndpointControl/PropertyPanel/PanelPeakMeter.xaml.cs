@@ -114,6 +114,7 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
             // Change(-1, -1) disables the old timer before it is released, so it stops firing
             // ticks.
             timerMonitorPeakMeter?.Change(-1, -1);
+            timerMonitorPeakMeter?.Dispose();
             timerMonitorPeakMeter = null;
             if ( monitor )
             {
