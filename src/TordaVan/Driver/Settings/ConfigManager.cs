@@ -316,9 +316,9 @@ namespace TordaVan.Driver.Settings
         /// </summary>
         public void SaveAutoSwitch(string widgetName, AutoSwitchTemplate autoSwitchTemplate)
         {
-            // Each widget gets a subfolder named widgetName under the path from
-            // GetAutoSwitchConfigPath, with its entry saved there as widgetName.json.
-            string profileFolderPath = Path.Combine(GetAutoSwitchConfigPath(), widgetName);
+            // Each widget gets a subfolder named widgetName under the AutoSwitches folder, beside
+            // the list's AutoSwitches.json, with its entry saved there as widgetName.json.
+            string profileFolderPath = Path.Combine(appTempPath, "AutoSwitches", widgetName);
             if (!Directory.Exists(profileFolderPath))
             {
                 Directory.CreateDirectory(profileFolderPath);
