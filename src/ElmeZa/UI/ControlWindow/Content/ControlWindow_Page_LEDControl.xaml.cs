@@ -112,8 +112,14 @@ namespace ElmeZa.UI.ControlWindow.Content
                 _dataQueuing = true;
                 _bllTaskRunning = false;
                 // Waits for the loop's last send; a driver error that ended the loop is logged here.
-                try { _bllTask?.Wait(); }
-                catch (AggregateException ex) { LogHelper.Warning(ex.InnerException?.Message); }
+                try
+                {
+                    _bllTask?.Wait();
+                }
+                catch (AggregateException ex)
+                {
+                    LogHelper.Warning(ex.InnerException?.Message);
+                }
                 _bllTask = null;
             }
         }

@@ -63,7 +63,10 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
                     else
                     {
                         Console.WriteLine("Get VolumeLevel Failed.");
-                        this.Dispatcher.BeginInvoke(new Action(() => { Slider_MasterVolume.Value = outDatFloat[0] * 100; }));
+                        this.Dispatcher.BeginInvoke(new Action(() =>
+                        {
+                            Slider_MasterVolume.Value = outDatFloat[0] * 100;
+                        }));
                     }
                 }
                 else
