@@ -126,11 +126,11 @@ namespace ElmeZa.UI.ControlWindow.Content
 
 			// Offsets centre the dialog over the main window, e.g. a width of 800 and a dialog
 			// width of 400 give a left offset of 200.
-			double changdu = (Application.Current.MainWindow.Width - subWindow.Width) / 2;
-			double expenses = (Application.Current.MainWindow.Height - subWindow.Height) / 2;
+			double offsetX = (Application.Current.MainWindow.Width - subWindow.Width) / 2;
+			double offsetY = (Application.Current.MainWindow.Height - subWindow.Height) / 2;
 
-			subWindow.Left = Application.Current.MainWindow.Left + changdu;
-			subWindow.Top = Application.Current.MainWindow.Top + expenses;
+			subWindow.Left = Application.Current.MainWindow.Left + offsetX;
+			subWindow.Top = Application.Current.MainWindow.Top + offsetY;
 
             subWindow.Owner = owner;
 			subWindow.ShowDialog();
