@@ -95,9 +95,9 @@ namespace ElmeZa.UI.ControlWindow.Content
         private bool IsLedEnabled { get { lock (_dataExchangeLock) { return _isLedEnabled; } } set { UpdateExchangedData(() => _isLedEnabled = value); } }
         private IntPtr CmLedObj { get { lock (_dataExchangeLock) { return _devInfo.ZalreRelLEDObj; } } }
 
-        private readonly object _bllTaskLock = new();
-        private Task? _bllTask;
-        private bool _bllTaskRunning;
+        private readonly object _sendTaskLock = new();
+        private Task? _sendTask;
+        private bool _sendTaskRunning;
         private int _cmdDelay = 0;
 
         #endregion
@@ -107,20 +107,20 @@ namespace ElmeZa.UI.ControlWindow.Content
         //This driver is only for UsrControl
         private void LEDControl_Unloaded(object sender, RoutedEventArgs e)
         {
-            lock (_bllTaskLock)
+            lock (_sendTaskLock)
             {
                 _dataQueuing = true;
-                _bllTaskRunning = false;
+                _sendTaskRunning = false;
                 // Waits for the loop's last send; a driver error that ended the loop is logged here.
                 try
                 {
-                    _bllTask?.Wait();
+                    _sendTask?.Wait();
                 }
                 catch (AggregateException ex)
                 {
                     LogHelper.Warning(ex.InnerException?.Message);
                 }
-                _bllTask = null;
+                _sendTask = null;
             }
         }
 
@@ -131,14 +131,14 @@ namespace ElmeZa.UI.ControlWindow.Content
             RefreshAllControls();
 
             //Start the deThread
-            lock (_bllTaskLock)
+            lock (_sendTaskLock)
             {
-                _bllTaskRunning = true;
-                _bllTask ??= Task.Run(async () => {
-                    // Keeps looping while data is still queued even after _bllTaskRunning is
+                _sendTaskRunning = true;
+                _sendTask ??= Task.Run(async () => {
+                    // Keeps looping while data is still queued even after _sendTaskRunning is
                     // cleared. Unloaded sets _dataQueuing to true first, so the last state is
                     // still sent once before the loop exits.
-                    while (_dataQueuing || _bllTaskRunning)
+                    while (_dataQueuing || _sendTaskRunning)
                     {
                         if (_dataQueuing == false)
                         {
