@@ -445,7 +445,7 @@ namespace ElmeZa.UI
                 object csArrDat;  // C# type of @arrDat
 
                 /* Convert @arrDat ... */
-                if (XearSDK.ToCSWrappedArray(datType, arrLen, (IntPtr)arrDat, out csArrDat))
+                if (XearSDK.ToCSWrappedArray(datType, arrLen, arrDat, out csArrDat))
                 {
                     Console.WriteLine("EventCallbackDispatcher(): {0}", cbType.ToString());
                     

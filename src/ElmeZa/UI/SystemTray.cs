@@ -42,7 +42,7 @@ namespace ElmeZa.UI
         #region constructor
         public SystemTray()
         {
-            this._components = (IContainer) new Container();
+            this._components = new Container();
             this._notifyIcon = new NotifyIcon(this._components);
             this._notifyIcon.ContextMenuStrip = new ContextMenuStrip();
             // The title comes from System.Windows.Application.Current, so the WPF application must
@@ -129,13 +129,13 @@ namespace ElmeZa.UI
                 // The tooltip joins the label and the title. For example, a label "Open" and a
                 // title "Tray" give "Open Tray".
                 _OpenMenuItem = this.ToolStripMenuItemWithHandler(openLabel, openLabel + " " + GetAppTitle(), new EventHandler(this.openItem_Click));
-                this._notifyIcon.ContextMenuStrip.Items.Add((ToolStripItem)_OpenMenuItem);
+                this._notifyIcon.ContextMenuStrip.Items.Add(_OpenMenuItem);
 
                 ToolStripSeparator toolStripSeparator1 = new ToolStripSeparator();
                 this._notifyIcon.ContextMenuStrip.Items.Add((ToolStripItem)toolStripSeparator1);
 
                 _exitMenuItem = this.ToolStripMenuItemWithHandler(closeLabel, closeLabel + " " + GetAppTitle(), new EventHandler(this.exitItem_Click));
-                this._notifyIcon.ContextMenuStrip.Items.Add((ToolStripItem)_exitMenuItem);
+                this._notifyIcon.ContextMenuStrip.Items.Add(_exitMenuItem);
             }
             else
             {

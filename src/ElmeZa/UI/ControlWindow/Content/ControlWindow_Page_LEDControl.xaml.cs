@@ -404,7 +404,7 @@ namespace ElmeZa.UI.ControlWindow.Content
         #endregion
         private void UpdateControlStatus()
         {
-            switch ((LEDMode)Mode)
+            switch (Mode)
             {
                 case LEDMode.Static:
                     {

@@ -107,7 +107,7 @@ namespace ElmeZa.UI.ControlWindow.Content
                 int[] defaultDeviceFlag;
                 CmErr err;
 
-                if (GetProperty(AudioEndpointUID, propertyName_DefaultDevice, out defaultDeviceFlag, out err, (CmDefaultRole[])new CmDefaultRole[] { select }))
+                if (GetProperty(AudioEndpointUID, propertyName_DefaultDevice, out defaultDeviceFlag, out err, new CmDefaultRole[] { select }))
                 {
                     // The role is left unchanged if the device already holds it.
                     if (defaultDeviceFlag[0] == 1)
