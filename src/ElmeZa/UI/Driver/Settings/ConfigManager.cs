@@ -121,9 +121,7 @@ namespace ElmeZa.UI.Driver.Settings
             var allPageDict = configHelper.Load<Dictionary<string, string>>(GetTempConfigPath(endpointListOrderFileName));
 
             // A null result from the load would make IndexedDictToList throw on ContainsKey.
-            var list = IndexedDictToList(allPageDict);
-
-            return list;
+            return IndexedDictToList(allPageDict);
         }
         public void SaveEndpointListShow(Dictionary<string, int> deviceList)
         {
@@ -132,9 +130,7 @@ namespace ElmeZa.UI.Driver.Settings
 
         public Dictionary<string, int> LoadEndpointListShow()
         {
-            var deviceListShow = configHelper.Load<Dictionary<string, int>>(GetTempConfigPath(endpointListShowFileName));
-
-            return deviceListShow;
+            return configHelper.Load<Dictionary<string, int>>(GetTempConfigPath(endpointListShowFileName));
         }
 
 
@@ -145,9 +141,7 @@ namespace ElmeZa.UI.Driver.Settings
 
         public List<JsonEQPreset> LoadEQPreset()
         {
-            var eqPresetList = configHelper.Load<List<JsonEQPreset>>(GetEQPresetPath());
-
-            return eqPresetList;
+            return configHelper.Load<List<JsonEQPreset>>(GetEQPresetPath());
         }
 
         public void SaveEQCustom(List<JsonEQCustom> eqCustom)
@@ -157,9 +151,7 @@ namespace ElmeZa.UI.Driver.Settings
 
         public List<JsonEQCustom> LoadEQCustom()
         {
-            var eqCustomList = configHelper.Load<List<JsonEQCustom>>(GetEQCustomPath());
-
-            return eqCustomList;
+            return configHelper.Load<List<JsonEQCustom>>(GetEQCustomPath());
         }
 
         /// <summary>
@@ -235,10 +227,7 @@ namespace ElmeZa.UI.Driver.Settings
 
         public List<ProfileConfig> LoadDefaultProfile()
         {
-            var list = configHelper.Load<List<ProfileConfig>>(GetDefaultProfilePath());
-
-
-            return list;
+            return configHelper.Load<List<ProfileConfig>>(GetDefaultProfilePath());
         }
 
         public void SaveDefaultProfile(List<ProfileConfig> profileConfigs)
@@ -273,9 +262,7 @@ namespace ElmeZa.UI.Driver.Settings
 
         public List<AutoSwitchTemplate> LoadAutoSwitch()
         {
-            var list = configHelper.Load<List<AutoSwitchTemplate>>(GetAutoSwitchConfigPath());
-
-            return list;
+            return configHelper.Load<List<AutoSwitchTemplate>>(GetAutoSwitchConfigPath());
         }
 
         public void SaveEffectStatus(JackDeviceInfo devInfo, JsonEffectStatus effectStatus)
