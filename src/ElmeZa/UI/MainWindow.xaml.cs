@@ -1506,14 +1506,12 @@ namespace ElmeZa.UI
 
         private void Btn_AddDevice_Click(object sender, RoutedEventArgs e)
         {
-            EndpointList endpointList = new EndpointList();
-            OpenSubWindow(endpointList);
+            OpenSubWindow(new EndpointList());
         }
 
         private void Btn_Info_Click(object sender, RoutedEventArgs e)
         {
-            Information information = new Information();
-            OpenSubWindow(information);
+            OpenSubWindow(new Information());
         }
 
         public void Button_GlobalProfile_Click(object sender, RoutedEventArgs e)
@@ -1523,8 +1521,7 @@ namespace ElmeZa.UI
 
         private void Button_AutoSwitch_Click(object sender, RoutedEventArgs e)
         {
-            ControlWindow.Content.AutoSwitch.AutoSwitchControl ctrl = new ControlWindow.Content.AutoSwitch.AutoSwitchControl();
-            OpenSubWindow(ctrl);
+            OpenSubWindow(new ControlWindow.Content.AutoSwitch.AutoSwitchControl());
         }
 
         private void ProfilePopup_Opened(object sender, EventArgs e)

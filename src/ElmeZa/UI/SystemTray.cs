@@ -131,8 +131,7 @@ namespace ElmeZa.UI
                 _OpenMenuItem = this.ToolStripMenuItemWithHandler(openLabel, openLabel + " " + GetAppTitle(), new EventHandler(this.openItem_Click));
                 this._notifyIcon.ContextMenuStrip.Items.Add(_OpenMenuItem);
 
-                ToolStripSeparator toolStripSeparator1 = new ToolStripSeparator();
-                this._notifyIcon.ContextMenuStrip.Items.Add((ToolStripItem)toolStripSeparator1);
+                this._notifyIcon.ContextMenuStrip.Items.Add(new ToolStripSeparator());
 
                 _exitMenuItem = this.ToolStripMenuItemWithHandler(closeLabel, closeLabel + " " + GetAppTitle(), new EventHandler(this.exitItem_Click));
                 this._notifyIcon.ContextMenuStrip.Items.Add(_exitMenuItem);

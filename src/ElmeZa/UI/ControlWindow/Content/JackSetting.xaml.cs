@@ -98,9 +98,7 @@ namespace ElmeZa.UI.ControlWindow.Content
         private void RadioButton_DefaultDevice_Click(object sender, RoutedEventArgs e)
         {
             // The Tag holds the role enum from XAML, so each radio button sets only its own role.
-            var UsageIndex = (CmDefaultRole)Convert.ToInt32((sender as RadioButton).Tag);
-
-            var select = UsageIndex;
+            var select = (CmDefaultRole)Convert.ToInt32((sender as RadioButton).Tag);
 
             {
                 // Check if setting default device
