@@ -189,23 +189,23 @@ namespace ElmeZa.UI.ControlWindow.Content
                     }
                     else if (orderedList[i] == CmLicenseCategory.CLC_XearSingFX_Echo)
                     {
-                        XearSingFxEchoControl newEqControl = new XearSingFxEchoControl(_devInfo.audEndptUID);
-                        AddEffectToPanel(newEqControl);
+                        XearSingFxEchoControl newControl = new XearSingFxEchoControl(_devInfo.audEndptUID);
+                        AddEffectToPanel(newControl);
                     }
                     else if (orderedList[i] == CmLicenseCategory.CLC_NoiseReduction)
                     {
-                        NoiseReductionControl newEqControl = new NoiseReductionControl(_devInfo.audEndptUID);
-                        AddEffectToPanel(newEqControl);
+                        NoiseReductionControl newControl = new NoiseReductionControl(_devInfo.audEndptUID);
+                        AddEffectToPanel(newControl);
                     }
                     else if (orderedList[i] == CmLicenseCategory.CLC_XearSingFX_MagicVoice)
                     {
-                        XearMagicVoiceControl newEqControl = new XearMagicVoiceControl(_devInfo.audEndptUID);
-                        AddEffectToPanel(newEqControl);
+                        XearMagicVoiceControl newControl = new XearMagicVoiceControl(_devInfo.audEndptUID);
+                        AddEffectToPanel(newControl);
                     }
                     else if (orderedList[i] == CmLicenseCategory.CLC_AINoiseReduction)
                     {
-                        AINRCaptureControl newEqControl = new AINRCaptureControl(_devInfo.audEndptUID);
-                        AddEffectToPanel(newEqControl);
+                        AINRCaptureControl newControl = new AINRCaptureControl(_devInfo.audEndptUID);
+                        AddEffectToPanel(newControl);
                     }
                 }
             }
