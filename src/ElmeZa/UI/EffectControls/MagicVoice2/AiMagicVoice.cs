@@ -17,7 +17,7 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
         /// Stays null when the constructor returns early for a missing JSON file; methods that
         /// index TargetVoices then throw.
         /// </summary>
-        Root myDeserializedClass;
+        Root targetVoicesConfig;
         private const string RVC_REG_SUB_KEY = @"Software\C-Media\RVC\";
         
         /// <summary>
@@ -63,10 +63,10 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
                 string str = File.ReadAllText(jsonFilePath);
                 // A JSON file that parses to null, or has no TargetVoices, throws in the loop
                 // below instead of setting an error code.
-                this.myDeserializedClass = JsonConvert.DeserializeObject<Root>(str);
+                this.targetVoicesConfig = JsonConvert.DeserializeObject<Root>(str);
 
                 // friendly name list
-                foreach (TargetVoice voice in myDeserializedClass.TargetVoices)
+                foreach (TargetVoice voice in targetVoicesConfig.TargetVoices)
                 {
                     targetVoiceFriendlyNames.Add(voice.friendlyName);
                 }
@@ -80,7 +80,7 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
 
 
             // If fewer than four targets in json
-            if (this.myDeserializedClass.TargetVoices.Count < 4)
+            if (this.targetVoicesConfig.TargetVoices.Count < 4)
             {
                 lastErrorCode = -995;
                 lastErrorString = "TargetVoices.json does Not have 4 targets.";
@@ -90,7 +90,7 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
 
 
             // Target model existed ?
-            foreach (TargetVoice voice in this.myDeserializedClass.TargetVoices)
+            foreach (TargetVoice voice in this.targetVoicesConfig.TargetVoices)
             {
                 string targetModelPath = rvcWorkFolder + @"\pretrain_target\" + voice.fileName;
                 if (!File.Exists(targetModelPath))
@@ -138,7 +138,7 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
         // Get target voice name by index 
         public string GetTargetVoiceTargetName(int index)
         {
-            return this.myDeserializedClass.TargetVoices[index].targetName;
+            return this.targetVoicesConfig.TargetVoices[index].targetName;
         }
 
         // Set target voice by target index (0, 1, 2, 3, 128(Other))
@@ -211,7 +211,7 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
 
                     // Throws KeyNotFoundException when the estimation list has no entry for this
                     // target's name, and an index past the loaded targets throws too.
-                    int value = pitchTable[myDeserializedClass.TargetVoices[targetVoiceIndex].targetName];
+                    int value = pitchTable[targetVoicesConfig.TargetVoices[targetVoiceIndex].targetName];
 
                     lastErrorCode = 0;
                     lastErrorString = "Return default pitch according pitch estimation.";
@@ -230,7 +230,7 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
                 lastErrorCode = 0;
                 lastErrorString = "Pitch estimation is Not available, just use default pitch according speaker gender and target gender.";
 
-                string target_gender = myDeserializedClass.TargetVoices[targetVoiceIndex].gender;
+                string target_gender = targetVoicesConfig.TargetVoices[targetVoiceIndex].gender;
 
                 // Speaker gender 1 is paired with "Male" and 0 with "Female" by these branches.
                 // Matching genders keep 0, and crossing genders shifts by +8 or -8.
