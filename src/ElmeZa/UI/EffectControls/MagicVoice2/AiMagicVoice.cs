@@ -375,7 +375,7 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
         {
             // GPUInfo0 to GPUInfo(n-1) each hold "name,video memory,system memory,flag,check"; the
             // first entry with a nonzero flag wins.
-            int index = ToolsHelper.GetRegistryDataInt(RVC_REG_SUB_KEY, "GPUInfoCount");
+            int gpuInfoCount = ToolsHelper.GetRegistryDataInt(RVC_REG_SUB_KEY, "GPUInfoCount");
 
             gpuName = "";
             videoMemory = "";
@@ -383,7 +383,7 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
             hardwareCheck = "";
             
 
-            for (int i=0; i<index; i++)
+            for (int i=0; i<gpuInfoCount; i++)
             {
                 string GPUInfoRegName = "GPUInfo" + i.ToString();
                 string gpuInfo = ToolsHelper.GetRegistryDataString(RVC_REG_SUB_KEY, GPUInfoRegName);
