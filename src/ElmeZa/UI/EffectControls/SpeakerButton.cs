@@ -290,11 +290,11 @@ namespace ElmeZa.UI.EffectControls
         private int ConvertDistanceToGain(double distance)
         {
             if (distance < InnerCircleRadius) distance = InnerCircleRadius;
-            if (distance > 140) distance = 140;
+            if (distance > OuterCircleRadius) distance = OuterCircleRadius;
 
             // Maps 140 to 0 and 80 to 1; e.g. distance 110 gives 0.5, so gain = round(-13 +
             // 0.5*17) = round(-4.5) = -4 (banker's rounding).
-            double gainScale = (distance - 140) / (0-60);
+            double gainScale = (distance - OuterCircleRadius) / (0-60);
             int gain = (int)Math.Round(minGain + gainScale * (maxGain - minGain));
             return gain;
         }
@@ -307,7 +307,7 @@ namespace ElmeZa.UI.EffectControls
             double distanceScale = (gain - minGain) / (double)(maxGain - minGain);
             // Inverse mapping: gain -13 lands on radius 140, gain 4 on 80; e.g. gain -4 gives 140
             // - 9/17*60, about 108.
-            double distance = Math.Round(140 + distanceScale * (0 - 60));
+            double distance = Math.Round(OuterCircleRadius + distanceScale * (0 - 60));
             int temp = (int)distance;
             return temp;
         }
