@@ -308,8 +308,7 @@ namespace ElmeZa.UI.EffectControls
             // Inverse mapping: gain -13 lands on radius 140, gain 4 on 80; e.g. gain -4 gives 140
             // - 9/17*60, about 108.
             double distance = Math.Round(OuterCircleRadius + distanceScale * (0 - 60));
-            int temp = (int)distance;
-            return temp;
+            return (int)distance;
         }
      
 
