@@ -473,7 +473,7 @@ namespace ElmeZa.UI.EffectControls
             Button_Speaker_W.Angle = speakerAngle[7] - deltaAngle;
         }
 
-        private void SetSpinTimer(bool monitor, int updateInterval = 200)
+        private void SetSpinTimer(bool monitor, int updateInterval = spinInterval)
         {
             // The old timer is always stopped first, so at most one spin timer exists. Calling
             // with false only stops it.

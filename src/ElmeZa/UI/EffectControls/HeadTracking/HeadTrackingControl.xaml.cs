@@ -220,7 +220,7 @@ namespace ElmeZa.UI.EffectControls.HeadTracking
             propertyNames.Add(propertyName_HeadTracking_Reverb);
         }
 
-        private void resetTimerCheck(bool monitor, int updateInterval = 1000)
+        private void resetTimerCheck(bool monitor, int updateInterval = intervalCheckConnect)
         {
             // Stops and releases the old timer before the reference is dropped.
             checkTimer?.Change(Timeout.Infinite, Timeout.Infinite);
@@ -235,7 +235,7 @@ namespace ElmeZa.UI.EffectControls.HeadTracking
             }
         }
 
-        private void resetTimerRedraw(bool monitor, int updateInterval = 40)
+        private void resetTimerRedraw(bool monitor, int updateInterval = intervalRedraw)
         {
             redrawTimer?.Change(Timeout.Infinite, Timeout.Infinite);
             redrawTimer?.Dispose();
