@@ -84,7 +84,7 @@ namespace ElmeZa.UI.EffectControls.HeadTracking
                 Button_Prev.IsEnabled = true;
             }
             // On the last step, Next takes the finish style, so the next press closes the window.
-            if (stepPhase == 6)
+            if (stepPhase == stepPhaseMax)
             {
                 Button_Next.Style = (Style)FindResource("Button_StepFinish_Style");
             }
