@@ -26,7 +26,7 @@ namespace ElmeZa.UI.UserControls
         public MainGuideControl()
         {
             InitializeComponent();
-            stepPhase = 1;
+            stepPhase = stepPhaseMin;
         }
 
         private void MainGuideControl_Loaded(object sender, RoutedEventArgs e)
