@@ -121,7 +121,7 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
                 timerMonitorPeakMeter = new Timer((obj) =>
                 {
                     RefreshPeakMeter();
-                }, (UserControl)this, 0, updateInterval ); 
+                }, this, 0, updateInterval ); 
             }
             else
             {
