@@ -150,7 +150,7 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
         /// </summary>
         private void InitBalancePanel()
         {
-            int scale = Convert.ToInt32(this._balanceValue) * 5;
+            int scale = this._balanceValue * 5;
             string Balance_RValue = string.Format("{0}%", scale);
             string Balance_LValue = string.Format("{0}%", 100 - scale);
 
